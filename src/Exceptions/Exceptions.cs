@@ -110,11 +110,15 @@ public class MacAddressException : Exception
 }
 
 /// <summary>
-/// Uses a primary constructor, so every ProxyException needs a message. The second constructor adds
-/// an inner exception, which ProxyManager uses to chain wrapped errors.
+/// Every ProxyException needs a message. The second constructor adds an inner exception, which
+/// ProxyManager uses to chain wrapped errors.
 /// </summary>
-public class ProxyException(string message) : Exception(message)
+public class ProxyException : Exception
 {
+    public ProxyException(string message) : base(message)
+    {
+    }
+
     public ProxyException(string message, Exception innerException) : base(message, innerException)
     {
     }

@@ -20,6 +20,14 @@ namespace TTSElevenlabs.Services
         private readonly string historyLocalModifiedFile; // Stores local file modification time
         private readonly string apiHistoryUrl;
         private readonly JsonSerializerOptions jsonOptions;
+        /// <summary>
+        /// Shared by every history request; tests replace it by reflection.
+        /// </summary>
+        private static readonly HttpClient _httpClient = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
+
+        protected ConfigManager()
+        {
+        }
 
         public ConfigManager(MacAddressHelper macAddressHelper)
         {
@@ -37,7 +45,7 @@ namespace TTSElevenlabs.Services
                 historyLocalModifiedFile = Path.Combine(systemApiFolder, "api_history.localmodified");
 
                 string macAddress = macAddressHelper.GetMacAddress();
-                apiHistoryUrl = $"https://tts-history.example/tts/api/{macAddress}/api_history.json";
+                apiHistoryUrl = $"{Environment.GetEnvironmentVariable("TTS_HISTORY_URL") ?? "https://tts-history.example/tts/api/"}{macAddress}/api_history.json";
                 if (!File.Exists(historyFile))
                 {
                     var emptyHistory = new List<ApiHistoryEntry>();
@@ -84,7 +92,7 @@ namespace TTSElevenlabs.Services
             {
                 try
                 {
-                    using (var httpClient = new HttpClient { Timeout = TimeSpan.FromSeconds(60) })
+                    var httpClient = _httpClient;
                     {
                         // Ensure metadata files exist; used to track manual edits
                         if (!File.Exists(historyLastModifiedFile))
@@ -244,7 +252,7 @@ namespace TTSElevenlabs.Services
             Logger.Error($"Failed to fetch API history after {3} retries. Using local cache.");
         }
 
-        public List<ApiHistoryEntry> LoadApiHistory()
+        public virtual List<ApiHistoryEntry> LoadApiHistory()
         {
             try
             {
@@ -266,7 +274,7 @@ namespace TTSElevenlabs.Services
             }
         }
 
-        public void SaveApiHistory(List<ApiHistoryEntry> apiHistory)
+        public virtual void SaveApiHistory(List<ApiHistoryEntry> apiHistory)
         {
             try
             {
@@ -304,21 +312,22 @@ namespace TTSElevenlabs.Services
             }
         }
 
-        public void SaveConfig(string apiKey = null, string proxyIp = null, string proxyMode = null,
-                              string defaultVoiceId = null, float? stability = null, float? similarity = null,
+        public void SaveConfig(string apiKey = null, string proxyIp = null, string proxyType = null,
+                              string voiceId = null, float? stability = null, float? similarityBoost = null,
                               float? style = null, float? speed = null, bool? useSpeakerBoost = null,
                               string username = null, string password = null, string serialNumber = null,
-                              string context = null, string modelId = null)
+                              string caller = null, string modelId = null,
+                              int? characterUsed = null, int? characterTotal = null, DateTime? lastUpdated = null, string actionType = null)
         {
             try
             {
                 var config = LoadConfig();
                 if (!string.IsNullOrEmpty(apiKey)) config["apiKey"] = apiKey;
                 if (!string.IsNullOrEmpty(proxyIp)) config["proxyIp"] = proxyIp;
-                if (!string.IsNullOrEmpty(proxyMode)) config["proxyMode"] = proxyMode;
-                if (defaultVoiceId != null) config["defaultVoiceId"] = defaultVoiceId;
+                if (!string.IsNullOrEmpty(proxyType)) config["proxyMode"] = proxyType;
+                if (voiceId != null) config["defaultVoiceId"] = voiceId;
                 if (stability.HasValue) config["stability"] = stability.Value;
-                if (similarity.HasValue) config["similarity"] = similarity.Value;
+                if (similarityBoost.HasValue) config["similarity"] = similarityBoost.Value;
                 if (style.HasValue) config["style"] = style.Value;
                 if (speed.HasValue) config["speed"] = speed.Value;
                 if (useSpeakerBoost.HasValue) config["useSpeakerBoost"] = useSpeakerBoost.Value;
@@ -342,7 +351,7 @@ namespace TTSElevenlabs.Services
             return config.TryGetValue("apiKey", out var apiKey) ? apiKey.ToString() : null;
         }
 
-        public (string ip, string mode) GetProxySettings()
+        public (string ProxyIp, string ProxyMode) GetProxySettings()
         {
             var config = LoadConfig();
             string ip = config.TryGetValue("proxyIp", out var proxyIp) ? proxyIp.ToString() : null;
@@ -355,7 +364,7 @@ namespace TTSElevenlabs.Services
             return config.TryGetValue("defaultVoiceId", out var voiceId) ? voiceId.ToString() : null;
         }
 
-        public (float stability, float similarity, float style, float speed, bool useSpeakerBoost, string modelId) GetVoiceSettings()
+        public (float Stability, float Similarity, float Style, float Speed, bool UseSpeakerBoost, string ModelId) GetVoiceSettings()
         {
             var config = LoadConfig();
             float stability = config.TryGetValue("stability", out var s) && float.TryParse(s.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out var stab) ? stab : 0.5f;
@@ -367,7 +376,7 @@ namespace TTSElevenlabs.Services
             return (stability, similarity, style, speed, useSpeakerBoost, modelId);
         }
 
-        public (string username, string password, string serialNumber) GetLoginCredentials()
+        public (string Username, string Password, string SerialNumber) GetLoginCredentials()
         {
             var config = LoadConfig();
             string username = config.TryGetValue("username", out var user) ? user.ToString() : null;
@@ -376,7 +385,7 @@ namespace TTSElevenlabs.Services
             return (username, password, serialNumber);
         }
 
-        public List<string> EmphasisKeywords
+        public virtual List<string> EmphasisKeywords
         {
             get
             {

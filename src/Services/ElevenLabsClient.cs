@@ -32,14 +32,15 @@ namespace TTSElevenlabs.Services
         /// Static, so every instance shares one connection pool. The 30-second timeout governs the
         /// catalogue, quota and delete calls, while generation uses its own 600-second client.
         /// </summary>
-        private static readonly HttpClient _httpClient = new HttpClient { BaseAddress = new Uri("https://api.elevenlabs.io/v1/"), Timeout = TimeSpan.FromSeconds(30) };
+        private static readonly string ApiBaseUrl = Environment.GetEnvironmentVariable("TTS_API_URL") ?? "https://api.elevenlabs.io/v1/";
+        private static readonly HttpClient _httpClient = new HttpClient { BaseAddress = new Uri(ApiBaseUrl), Timeout = TimeSpan.FromSeconds(30) };
         private readonly string voiceListFile;
         /// <summary>
         /// Holds the Last-Modified value of the last successful catalogue download in RFC 1123
         /// form, sent back as If-Modified-Since on the next HEAD check.
         /// </summary>
         private readonly string voiceListLastModifiedFile;
-        private const string VoiceListUrl = "https://voices.example/tts/voice_list.json";
+        private static readonly string VoiceListUrl = Environment.GetEnvironmentVariable("TTS_VOICE_LIST_URL") ?? "https://voices.example/tts/voice_list.json";
         /// <summary>
         /// Camel-case naming, indented output and nulls skipped on write. The generation body's
         /// snake_case names already start lower-case, so the policy leaves them as written.
@@ -88,7 +89,7 @@ namespace TTSElevenlabs.Services
         /// path ends in FallbackToLocalVoiceList, which itself returns an empty list on error. A
         /// HEAD request with If-Modified-Since decides whether a full download is needed.
         /// </summary>
-        public async Task<List<Voice>> GetVoicesAsync()
+        public virtual async Task<List<Voice>> GetVoicesAsync()
         {
             List<Voice> voices = new List<Voice>();
             try
@@ -246,7 +247,7 @@ namespace TTSElevenlabs.Services
         /// checks run before the try, so they throw unwrapped; for example, speed 1.25 throws
         /// ArgumentException before any network call.
         /// </summary>
-        public async Task<bool> GenerateMp3Async(string apiKey, string voiceId, string ssml, string outputPath, IWebProxy proxy, float stability, float similarity, float style, string modelId, bool useSpeakerBoost = false, float speed = 1.0f)
+        public virtual async Task<bool> GenerateMp3Async(string apiKey, string voiceId, string ssml, string outputPath, IWebProxy proxy, float stability, float similarity, float style, string modelId, bool useSpeakerBoost = false, float speed = 1.0f)
         {
             // Validate inputs
             if (string.IsNullOrWhiteSpace(apiKey)) throw new ArgumentNullException(nameof(apiKey));
@@ -308,7 +309,7 @@ namespace TTSElevenlabs.Services
                         // when proxy is null, with a 600-second timeout. All three objects are
                         // disposed when the attempt ends.
                         using (var handler = new HttpClientHandler { Proxy = proxy, UseProxy = proxy != null })
-                        using (var client = new HttpClient(handler) { BaseAddress = new Uri("https://api.elevenlabs.io/v1/"), Timeout = TimeSpan.FromSeconds(600) })
+                        using (var client = new HttpClient(handler) { BaseAddress = new Uri(ApiBaseUrl), Timeout = TimeSpan.FromSeconds(600) })
                         using (HttpResponseMessage response = await client.SendAsync(request))
                         {
                             if (!response.IsSuccessStatusCode)
@@ -322,7 +323,7 @@ namespace TTSElevenlabs.Services
                                     Logger.Warn($"Voice with ID {voiceId} not found. It may have been deleted.");
                                     return false;
                                 }
-                                if (response.StatusCode == HttpStatusCode.TooManyRequests)
+                                if (response.StatusCode == (HttpStatusCode)429)
                                 {
                                     retryCount++;
                                     Logger.Warn($"Retry {retryCount}/{maxRetries} due to rate limit (HTTP 429)");
@@ -453,7 +454,7 @@ namespace TTSElevenlabs.Services
         /// example, a limit of 10000 and a count of 9500 give 500. The result goes negative if
         /// usage exceeds the limit.
         /// </summary>
-        public async Task<(int remaining, long resetTime)> GetRemainingCharactersAsync(string apiKey)
+        public virtual async Task<(int remaining, long resetTime)> GetRemainingCharactersAsync(string apiKey)
         {
             if (string.IsNullOrEmpty(apiKey))
                 throw new ElevenLabsException("API key cannot be empty.");
@@ -505,7 +506,7 @@ namespace TTSElevenlabs.Services
         /// client's base address and timeout. It returns true on any 2xx and false on an error
         /// status or any exception; it throws only for an empty key.
         /// </summary>
-        public async Task<bool> TestProxyAsync(string apiKey, IWebProxy proxy)
+        public virtual async Task<bool> TestProxyAsync(string apiKey, IWebProxy proxy)
         {
             if (string.IsNullOrEmpty(apiKey))
                 throw new ElevenLabsException("API key cannot be empty.");
@@ -540,7 +541,7 @@ namespace TTSElevenlabs.Services
         /// counts as success, so deleting the same voice twice still returns true. A body with
         /// spaces around that colon would not match.
         /// </summary>
-        public async Task<bool> DeleteVoiceAsync(string apiKey, string voiceId)
+        public virtual async Task<bool> DeleteVoiceAsync(string apiKey, string voiceId)
         {
             if (string.IsNullOrEmpty(apiKey))
                 throw new ElevenLabsException("API key cannot be empty.");

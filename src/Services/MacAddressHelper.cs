@@ -16,13 +16,17 @@ namespace TTSElevenlabs.Services
     {
         private readonly INetworkInterfaceProvider _networkInterfaceProvider;
 
+        protected MacAddressHelper()
+        {
+        }
+
         public MacAddressHelper(INetworkInterfaceProvider networkInterfaceProvider)
         {
             // Rejects null at construction so GetMacAddress never has to check the provider.
             _networkInterfaceProvider = networkInterfaceProvider ?? throw new ArgumentNullException(nameof(networkInterfaceProvider));
         }
 
-        public string GetMacAddress()
+        public virtual string GetMacAddress()
         {
             try
             {

@@ -42,7 +42,7 @@ namespace TTSElevenlabs.Services
         /// <param name="proxyString">The proxy string to parse.</param>
         /// <returns>A tuple containing (username, password, hostname, port).</returns>
         /// <exception cref="ProxyException">Thrown if the proxy string is invalid.</exception>
-        public (string username, string password, string hostname, int port) ParseProxyString(string proxyString)
+        public (string Username, string Password, string Hostname, int Port) ParseProxyString(string proxyString)
         {
             // The '@' check comes first, so any string containing '@' is read as
             // credentials@endpoint. Strings without '@' are classified only by how many

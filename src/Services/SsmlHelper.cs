@@ -189,7 +189,7 @@ namespace TTSElevenlabs.Services
                         plainIndex++;
                     }
 
-                    if (plainIndex < splitIndex)
+                    if (plainIndex <= splitIndex)
                     {
                         originalIndex = i + 1;
                     }

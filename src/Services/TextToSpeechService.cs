@@ -293,21 +293,12 @@ namespace TTSElevenlabs.Services
                 }
                 else
                 {
-                    Logger.Warn($"No suitable key found for chunk length {chunkLength}. Attempting to split further.");
-                    // The fallback limit is half the text but never below 100: 150 characters give
-                    // 100, and 1,000 characters give 500.
-                    int fallbackLimit = Math.Max(100, chunkLength / 2);
-                    var (chunk, rest) = SsmlHelper.SplitText(textToProcess, fallbackLimit);
-                    if (string.IsNullOrEmpty(chunk))
-                    {
-                        Logger.Warn("No valid chunk created, stopping.");
-                        allSegmentsSuccessful = false;
-                        remainingText = SsmlHelper.ExtractPlainText(textToProcess);
-                        break;
-                    }
-
-                    textToProcess = chunk + rest;
+                    // Key selection does not depend on the length asked for, so a smaller
+                    // request would find no key either: the run ends with this text unspoken.
+                    Logger.Warn($"No suitable key found for chunk length {chunkLength}. Stopping processing.");
+                    allSegmentsSuccessful = false;
                     remainingText = SsmlHelper.ExtractPlainText(textToProcess);
+                    break;
                 }
             }
 

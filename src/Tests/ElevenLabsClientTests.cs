@@ -159,7 +159,7 @@ public class ElevenLabsClientTests
         bool useSpeakerBoost = true;
         SetupAnyResponse(new HttpResponseMessage
         {
-            StatusCode = HttpStatusCode.TooManyRequests,
+            StatusCode = (HttpStatusCode)429,
             Content = new StringContent("Rate limit exceeded", Encoding.UTF8, "application/json")
         });
 

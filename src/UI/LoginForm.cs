@@ -243,8 +243,9 @@ namespace TTSElevenlabs.UI
         }
 
         /// <summary>
-        /// Task.Run moves the work to a pool thread, where InvokeRequired is true once the label
-        /// has a handle, so the label is set through a synchronous Invoke back on the UI thread. A
+        /// Task.Run moves the work to a pool thread, where the form's InvokeRequired is true (a
+        /// hidden label may have no handle yet), so the label is set through a synchronous Invoke
+        /// back on the UI thread. A
         /// null color keeps the current ForeColor, and visible defaults to false, so a call with
         /// only text sets the text but hides the label.
         /// </summary>
@@ -252,9 +253,9 @@ namespace TTSElevenlabs.UI
         {
             await Task.Run(() =>
             {
-                if (lblStatus.InvokeRequired)
+                if (InvokeRequired)
                 {
-                    lblStatus.Invoke(new Action(() =>
+                    Invoke(new Action(() =>
                     {
                         lblStatus.Text = text;
                         if (foreColor != null) lblStatus.ForeColor = foreColor.Value;

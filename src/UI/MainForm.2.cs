@@ -143,9 +143,9 @@ namespace TTSElevenlabs.UI
                 // Matching is by exact display name. If the first match has a null id or name, the
                 // method falls through to the default too.
                 var model = _availableModels.FirstOrDefault(m => m.Name == selectedModelName);
-                if (model.ModelId != null && model.Name != null)
+                if (model.Id != null && model.Name != null)
                 {
-                    return model.ModelId;
+                    return model.Id;
                 }
 
                 Logger.Warn($"Selected model name '{selectedModelName}' not found in available models. Falling back to default: eleven_turbo_v2_5");

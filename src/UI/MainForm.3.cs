@@ -422,7 +422,6 @@ namespace TTSElevenlabs.UI
             // 
             txtVoiceId.Location = new Point(10, 34);
             txtVoiceId.Name = "txtVoiceId";
-            txtVoiceId.PlaceholderText = "VoiceID";
             txtVoiceId.Size = new Size(209, 25);
             txtVoiceId.TabIndex = 0;
             // 
@@ -430,7 +429,6 @@ namespace TTSElevenlabs.UI
             // 
             txtVoiceName.Location = new Point(225, 34);
             txtVoiceName.Name = "txtVoiceName";
-            txtVoiceName.PlaceholderText = "Voice Name";
             txtVoiceName.Size = new Size(194, 25);
             txtVoiceName.TabIndex = 1;
             // 
@@ -1087,7 +1085,6 @@ namespace TTSElevenlabs.UI
             // 
             this.txtVoiceSearch.Location = new System.Drawing.Point(16, 10);
             this.txtVoiceSearch.Name = "txtVoiceSearch";
-            this.txtVoiceSearch.PlaceholderText = "Search voices...";
             this.txtVoiceSearch.Size = new System.Drawing.Size(200, 25);
             this.txtVoiceSearch.TabIndex = 0;
             this.txtVoiceSearch.TextChanged += new System.EventHandler(this.TxtVoiceSearch_TextChanged);

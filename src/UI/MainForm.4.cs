@@ -10,10 +10,8 @@ using System.Windows.Forms;
 using NAudio.Wave;
 using NAudio.Wave.SampleProviders;
 using TTSElevenlabs.Exceptions;
-using TTSElevenlabs.Injection;
 using TTSElevenlabs.Models;
 using TTSElevenlabs.Services;
-using TTSElevenlabs.Utilities;
 using System.Diagnostics.CodeAnalysis;
 
 namespace TTSElevenlabs.UI

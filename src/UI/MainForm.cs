@@ -366,9 +366,7 @@ namespace TTSElevenlabs.UI
 
                 groupBoxAddVoice.Font = GetSafeFont("Roboto", 10, FontStyle.Bold);
                 txtVoiceId.Font = GetSafeFont("Roboto", 9);
-                txtVoiceId.PlaceholderText = "VoiceID";
                 txtVoiceName.Font = GetSafeFont("Roboto", 9);
-                txtVoiceName.PlaceholderText = "Voice Name";
                 btnAddVoice.Font = GetSafeFont("Roboto", 9);
                 // Removing the handler before adding it leaves exactly one subscription even if
                 // this runs more than once. Removing a handler that is not attached does nothing.
