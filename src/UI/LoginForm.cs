@@ -111,12 +111,11 @@ namespace TTSElevenlabs.UI
             }
             catch (AuthenticationException ex)
             {
-                _ = UpdateStatusLabelAsync($"Login failed: {ex.Message}");
+                await UpdateStatusLabelAsync($"Login failed: {ex.Message}", Color.Red, true);
                 Logger.Error($"Login failed: {ex.Message}\nStackTrace: {ex.StackTrace}");
                 // Re-enables the button so the user can retry by hand after a rejected saved
                 // login.
                 btnLogin.Enabled = true;
-                lblStatus.Visible = false;
             }
             catch (Exception ex)
             {
