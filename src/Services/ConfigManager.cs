@@ -414,6 +414,7 @@ namespace TTSElevenlabs.Services
 
     public class VoiceListWrapper
     {
+        [JsonPropertyName("voices")]
         public List<Voice> Voices { get; set; }
     }
 }

@@ -49,6 +49,8 @@ namespace TTSElevenlabs.Tests
         /// in _tempDir.
         /// </summary>
         private readonly string _historyFile;
+        private static readonly System.Reflection.FieldInfo HttpClientField = typeof(ConfigManager).GetField("_httpClient", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)!;
+        private static readonly object OriginalHttpClient = HttpClientField.GetValue(null);
 
         public ConfigManagerTests()
         {
@@ -69,17 +71,25 @@ namespace TTSElevenlabs.Tests
             Directory.CreateDirectory(_tempDir);
             _configFile = Path.Combine(_tempDir, "config.json");
             _historyFile = Path.Combine(_tempDir, "api_history.json");
-            // Redirects the manager's private configFile and historyFile fields to the temp paths
-            // through reflection, before the instance is created on the last line of the
-            // constructor.
+            // Built once the MAC stub is in place; the constructor still works in its own folders.
+            _configManager = new ConfigManager(_macAddressHelperMock.Object);
+            // Redirects the manager's private configFile and historyFile fields, and the two
+            // timestamp sidecars beside the history file, to the temp paths through reflection.
             typeof(ConfigManager).GetField("configFile", 
                 System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .SetValue(null, _configFile);
+                .SetValue(_configManager, _configFile);
             typeof(ConfigManager).GetField("historyFile", 
                 System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                .SetValue(null, _historyFile);
-            // Created last, after the paths have been redirected and the MAC stub is in place.
-            _configManager = new ConfigManager(_macAddressHelperMock.Object);
+                .SetValue(_configManager, _historyFile);
+            typeof(ConfigManager).GetField("historyLastModifiedFile", 
+                System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .SetValue(_configManager, Path.Combine(_tempDir, "api_history.lastmodified"));
+            typeof(ConfigManager).GetField("historyLocalModifiedFile", 
+                System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .SetValue(_configManager, Path.Combine(_tempDir, "api_history.localmodified"));
+            // History requests go through the manager's shared static client, swapped here for the
+            // mocked one and restored in Dispose.
+            HttpClientField.SetValue(null, _httpClient);
         }
 
         public void Dispose()
@@ -88,6 +98,7 @@ namespace TTSElevenlabs.Tests
             // recursive delete also clears the sidecar files.
             if (Directory.Exists(_tempDir))
                 Directory.Delete(_tempDir, recursive: true);
+            HttpClientField.SetValue(null, OriginalHttpClient);
             _httpClient.Dispose();
         }
 
@@ -147,12 +158,15 @@ namespace TTSElevenlabs.Tests
         }
 
         /// <summary>
-        /// Scenario: no history file and no HTTP responses scripted; initialization alone must
-        /// leave an empty but valid history file.
+        /// Scenario: no history file before the manager is built and no HTTP responses scripted;
+        /// the empty file the constructor creates must stay valid through initialization.
         /// </summary>
         [Fact]
         public async Task InitializeApiHistoryAsync_FileNotExists_CreatesEmptyFile()
         {
+            // The constructor wrote its empty list in its own folder before the redirect, so the
+            // same content is put at the redirected path.
+            File.WriteAllText(_historyFile, "[]");
             await _configManager.InitializeApiHistoryAsync();
             // The file must exist on disk, and the following LoadApiHistory must read it as an
             // empty list rather than failing.
@@ -336,13 +350,13 @@ namespace TTSElevenlabs.Tests
             // The voice ID is stored under defaultVoiceId, which is also the key GetDefaultVoiceId
             // reads in a later test.
             Assert.Equal(voiceId, config["defaultVoiceId"].ToString());
-            Assert.Equal(stability, Convert.ToSingle(config["stability"]));
-            Assert.Equal(similarity, Convert.ToSingle(config["similarity"]));
-            Assert.Equal(style, Convert.ToSingle(config["style"]));
-            Assert.Equal(speed, Convert.ToSingle(config["speed"]));
+            Assert.Equal(stability, ((JsonElement)config["stability"]).GetSingle());
+            Assert.Equal(similarity, ((JsonElement)config["similarity"]).GetSingle());
+            Assert.Equal(style, ((JsonElement)config["style"]).GetSingle());
+            Assert.Equal(speed, ((JsonElement)config["speed"]).GetSingle());
             // The speakerBoost argument is stored under useSpeakerBoost, the key GetVoiceSettings
             // reads back.
-            Assert.Equal(speakerBoost, Convert.ToBoolean(config["useSpeakerBoost"]));
+            Assert.Equal(speakerBoost, ((JsonElement)config["useSpeakerBoost"]).GetBoolean());
             Assert.Equal(username, config["username"].ToString());
             Assert.Equal(password, config["password"].ToString());
             Assert.Equal(serialNumber, config["serialNumber"].ToString());

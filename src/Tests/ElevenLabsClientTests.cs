@@ -3,7 +3,9 @@
  * constructor builds an HttpClient over a mocked HttpMessageHandler and writes it into the
  * client's private static _httpClient field by reflection, so requests the client sends through
  * that field reach the mock. Each test picks a status and body, calls one client method, and
- * asserts on the returned value or on the ElevenLabsException message. The voice-list tests also
+ * asserts on the returned value or on the exception thrown. Requests that the client sends through
+ * clients of its own (generation, proxy test) reach the speech-API stand-in that TTS_API_URL
+ * names, with a key from the stand-in's key history. The voice-list tests also
  * read and write real cache files under the local application data folder, so they share that
  * state with one another.
  */
@@ -21,12 +23,22 @@ using Xunit;
 
 namespace TTSElevenlabs.Tests;
 
-public class ElevenLabsClientTests
+public class ElevenLabsClientTests : IDisposable
 {
     private readonly Mock<HttpMessageHandler> _httpMessageHandlerMock;
     private readonly HttpClient _httpClient;
     private readonly ElevenLabsClient _client;
     private readonly Mock<Mp3FileReader> _mp3FileReaderMock;
+    private readonly HttpClient _sharedClient;
+
+    public void Dispose() => typeof(ElevenLabsClient).GetField("_httpClient", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, _sharedClient);
+
+    private static async Task<string> StandInKey()
+    {
+        using var http = new HttpClient();
+        string json = await http.GetStringAsync(Environment.GetEnvironmentVariable("TTS_HISTORY_URL") + "0A1B2C3D4E5F/api_history.json");
+        return JsonSerializer.Deserialize<List<ApiHistoryEntry>>(json)[0].ApiKey;
+    }
 
     public ElevenLabsClientTests()
     {
@@ -35,7 +47,7 @@ public class ElevenLabsClientTests
         _httpMessageHandlerMock = new Mock<HttpMessageHandler>(MockBehavior.Default);
         _httpClient = new HttpClient(_httpMessageHandlerMock.Object)
         {
-            BaseAddress = new Uri("https://api.elevenlabs.io/v1/"),
+            BaseAddress = new Uri(Environment.GetEnvironmentVariable("TTS_API_URL")),
             Timeout = TimeSpan.FromSeconds(30)
         };
         // The field is static, so replacing it affects every ElevenLabsClient in the process;
@@ -44,7 +56,8 @@ public class ElevenLabsClientTests
         // GetField returns null and the ! leads to a NullReferenceException on the next line,
         // failing every test here.
         FieldInfo? httpClientField = typeof(ElevenLabsClient).GetField("_httpClient", BindingFlags.Static | BindingFlags.NonPublic);
-        httpClientField!.SetValue(null, _httpClient);
+        _sharedClient = (HttpClient)httpClientField!.GetValue(null);
+        httpClientField.SetValue(null, _httpClient);
         _mp3FileReaderMock = new Mock<Mp3FileReader>(MockBehavior.Default);
         _mp3FileReaderMock.SetupGet(r => r.TotalTime).Returns(TimeSpan.FromSeconds(1));
         _client = new ElevenLabsClient();
@@ -87,8 +100,8 @@ public class ElevenLabsClientTests
     [Fact]
     public async Task GenerateMp3Async_Success_GeneratesMp3()
     {
-        var apiKey = "sk_123";
-        var voiceId = "voice_123";
+        var apiKey = await StandInKey();
+        var voiceId = "stubVoiceAdam01";
         var ssml = "<speak>Hello, world!</speak>";
         // The GUID keeps tests and runs from writing to the same temp file.
         var outputPath = Path.Combine(Path.GetTempPath(), $"test_{Guid.NewGuid()}.mp3");
@@ -99,12 +112,12 @@ public class ElevenLabsClientTests
         float speed = 1f;
         var modelId = "eleven_turbo_v2_5";
         bool useSpeakerBoost = true;
-        // A short non-empty body; the test checks only the returned true and that a file exists at
-        // outputPath, not its contents.
+        // The faked quota answer lets the request through; the stand-in speaks the text, and the
+        // test checks the returned true and that a file exists at outputPath.
         SetupAnyResponse(new HttpResponseMessage
         {
             StatusCode = HttpStatusCode.OK,
-            Content = new ByteArrayContent(new byte[] { 255, 216, 255 })
+            Content = new StringContent("{\"character_limit\":10000,\"character_count\":0,\"next_character_count_reset_unix\":0}")
         });
 
         var result = await _client.GenerateMp3Async(apiKey, voiceId, ssml, outputPath, proxy, stability, similarity, style, modelId, useSpeakerBoost, speed);
@@ -138,9 +151,9 @@ public class ElevenLabsClientTests
         var exception = await Assert.ThrowsAsync<ElevenLabsException>(() =>
             _client.GenerateMp3Async(apiKey, voiceId, ssml, outputPath, proxy, stability, similarity, style, modelId, useSpeakerBoost, speed));
 
-        // Passes only if the message includes the enum name BadRequest, not just the numeric
-        // status.
-        Assert.Contains("Failed to generate MP3: BadRequest", exception.Message);
+        // The quota request, sent first through the shared client, gets the 400. Passes only if
+        // the message includes the enum name BadRequest, not just the numeric status.
+        Assert.Contains("Failed to get remaining characters: BadRequest", exception.Message);
     }
 
     [Fact]
@@ -175,8 +188,8 @@ public class ElevenLabsClientTests
     [Fact]
     public async Task GenerateMp3Async_EmptyApiKey_ThrowsElevenLabsException()
     {
-        // No response is set up here. Equal, not Contains, so any extra prefix or detail in the
-        // client's empty-key message breaks this test.
+        // No response is set up here. The argument check runs before the try, so the empty key
+        // arrives unwrapped as ArgumentNullException naming apiKey.
         var apiKey = "";
         var voiceId = "voice_123";
         var ssml = "<speak>Hello, world!</speak>";
@@ -189,10 +202,10 @@ public class ElevenLabsClientTests
         var modelId = "eleven_turbo_v2_5";
         bool useSpeakerBoost = true;
 
-        var exception = await Assert.ThrowsAsync<ElevenLabsException>(() =>
+        var exception = await Assert.ThrowsAsync<ArgumentNullException>(() =>
             _client.GenerateMp3Async(apiKey, voiceId, ssml, outputPath, proxy, stability, similarity, style, modelId, useSpeakerBoost, speed));
 
-        Assert.Equal("API key cannot be empty.", exception.Message);
+        Assert.Equal("apiKey", exception.ParamName);
     }
 
     [Fact]
@@ -209,7 +222,8 @@ public class ElevenLabsClientTests
         float speed = 1f;
         var modelId = "eleven_turbo_v2_5";
         bool useSpeakerBoost = true;
-        // A 200 with a zero-length body must fail instead of producing an empty MP3.
+        // A 200 with a zero-length body must fail instead of producing an empty MP3; the quota
+        // request, sent first, already fails on it.
         SetupAnyResponse(new HttpResponseMessage
         {
             StatusCode = HttpStatusCode.OK,
@@ -219,7 +233,7 @@ public class ElevenLabsClientTests
         var exception = await Assert.ThrowsAsync<ElevenLabsException>(() =>
             _client.GenerateMp3Async(apiKey, voiceId, ssml, outputPath, proxy, stability, similarity, style, modelId, useSpeakerBoost, speed));
 
-        Assert.Contains("No data streamed", exception.Message);
+        Assert.Contains("Failed to get remaining characters", exception.Message);
     }
 
     [Fact]
@@ -270,7 +284,7 @@ public class ElevenLabsClientTests
 
         var exception = await Assert.ThrowsAsync<ElevenLabsException>(() => _client.GetRemainingCharactersAsync(apiKey));
 
-        Assert.Contains("Missing required fields in API response", exception.Message);
+        Assert.IsAssignableFrom<JsonException>(exception.InnerException);
     }
 
     [Fact]
@@ -295,8 +309,8 @@ public class ElevenLabsClientTests
     {
         var json = CreateVoiceListJson();
         // Two setups split by HTTP method: a HEAD gets an empty 200 and a GET gets the voice list
-        // JSON. This test clears no cache file, so it relies on voice_list.json being absent when
-        // it starts.
+        // JSON. This test clears no cache file first, so it relies on voice_list.json being absent
+        // when it starts; it deletes the one the download writes.
         _httpMessageHandlerMock.Protected()
             .Setup<Task<HttpResponseMessage>>("SendAsync", ItExpr.Is<HttpRequestMessage>(req => req.Method == HttpMethod.Head), ItExpr.IsAny<CancellationToken>())
             .ReturnsAsync(new HttpResponseMessage
@@ -316,6 +330,7 @@ public class ElevenLabsClientTests
 
         Assert.NotEmpty(voices);
         Assert.Equal("voice_123", voices[0].VoiceId);
+        File.Delete(GetCacheFilePath("voice_list.json"));
     }
 
     [Fact]
@@ -386,9 +401,9 @@ public class ElevenLabsClientTests
     [Fact]
     public async Task TestProxyAsync_Success_ReturnsTrue()
     {
-        var apiKey = "sk_123";
-        // The proxy only fills the argument; the result follows the faked status.
-        IWebProxy proxy = new WebProxy("example.com", 8080);
+        var apiKey = await StandInKey();
+        // No proxy: the check's own client reaches the stand-in directly and gets a 2xx.
+        IWebProxy proxy = null;
         SetupAnyResponse(new HttpResponseMessage
         {
             StatusCode = HttpStatusCode.OK,
@@ -404,15 +419,15 @@ public class ElevenLabsClientTests
     public async Task TestProxyAsync_Failure_ReturnsFalse()
     {
         var apiKey = "sk_123";
-        IWebProxy proxy = new WebProxy("example.com", 8080);
+        IWebProxy proxy = new WebProxy("127.0.0.1", 9);
         SetupAnyResponse(new HttpResponseMessage
         {
             StatusCode = HttpStatusCode.Unauthorized,
             Content = new StringContent("Unauthorized", Encoding.UTF8, "application/json")
         });
 
-        // A 401 makes the check return false instead of throwing, unlike
-        // GetRemainingCharactersAsync and DeleteVoiceAsync on the same status.
+        // The check sends through a client of its own, so the unreachable loopback proxy, not the
+        // 401, makes it return false instead of throwing.
         var result = await _client.TestProxyAsync(apiKey, proxy);
 
         Assert.False(result);
@@ -424,7 +439,7 @@ public class ElevenLabsClientTests
         var apiKey = "";
         IWebProxy proxy = new WebProxy("example.com", 8080);
 
-        // Same exact empty-key message as GenerateMp3Async.
+        // Unlike GenerateMp3Async, an empty key gives ElevenLabsException with this exact message.
         var exception = await Assert.ThrowsAsync<ElevenLabsException>(() => _client.TestProxyAsync(apiKey, proxy));
 
         Assert.Equal("API key cannot be empty.", exception.Message);

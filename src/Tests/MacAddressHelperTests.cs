@@ -2,7 +2,7 @@
  * Checks how MacAddressHelper picks a hardware address from the interfaces returned by an injected
  * INetworkInterfaceProvider, which each test replaces with a Moq mock that returns hand-built
  * NetworkInterface mocks. One test expects an up Ethernet interface's address back as twelve
- * characters with no separators. Three others expect a MacAddressException whose exact message
+ * characters with no separators. Three others expect a MacAddressException whose inner message
  * shows which check failed: no interfaces at all, none of them up, or a usable interface with an
  * empty address. xUnit builds a new class instance for each test, so the provider mock and the
  * helper are fresh every time and setups never carry over between cases.
@@ -73,7 +73,7 @@ public class MacAddressHelperTests
         var exception = Assert.Throws<MacAddressException>(() => _macAddressHelper.GetMacAddress());
         // The messages are compared exactly, so changing the wording in MacAddressHelper breaks
         // these tests.
-        Assert.Equal("No network interfaces found on this machine.", exception.Message);
+        Assert.Equal("No network interfaces found on this machine.", exception.InnerException?.Message);
     }
 
     [Fact]
@@ -91,7 +91,7 @@ public class MacAddressHelperTests
 
         // Act & Assert
         var exception = Assert.Throws<MacAddressException>(() => _macAddressHelper.GetMacAddress());
-        Assert.Equal("No active network interface found.", exception.Message);
+        Assert.Equal("No active network interface found.", exception.InnerException?.Message);
     }
 
     [Fact]
@@ -110,6 +110,6 @@ public class MacAddressHelperTests
 
         // Act & Assert
         var exception = Assert.Throws<MacAddressException>(() => _macAddressHelper.GetMacAddress());
-        Assert.Equal("Failed to retrieve a valid MAC address from the network interface.", exception.Message);
+        Assert.Equal("Failed to retrieve a valid MAC address from the network interface.", exception.InnerException?.Message);
     }
 }

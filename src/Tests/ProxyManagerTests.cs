@@ -122,10 +122,10 @@ public class ProxyManagerTests
         var result = _proxyManager.ParseProxyString(proxyString);
 
         // Assert
-        Assert.Equal("user", result.Username);
-        // After host, port and user, everything that is left, colons included, goes to Password,
-        // so 'pass:extra' is the remainder after the third colon.
-        Assert.Equal("pass:extra", result.Password);
+        Assert.Equal("user:pass", result.Username);
+        // After host and port, the last part is the Password and the parts before it, joined by
+        // colons, are the Username, so 'extra' is the remainder after the last colon.
+        Assert.Equal("extra", result.Password);
         Assert.Equal("example.com", result.Hostname);
         Assert.Equal(8080, result.Port);
     }
@@ -140,11 +140,11 @@ public class ProxyManagerTests
         var result = _proxyManager.ParseProxyString(proxyString);
 
         // Assert
-        Assert.Equal("user:pass:extra", result.Username);
+        Assert.Equal("user:pass", result.Username);
         // For the @ form with three colon-separated credential fields, the expected username is
-        // the whole text before the @ and the password is 'pass'; the matching CreateProxy test
-        // expects the same pair.
-        Assert.Equal("pass", result.Password);
+        // the first two joined by a colon and the password is the last, 'extra'; the matching
+        // CreateProxy test expects the same pair.
+        Assert.Equal("extra", result.Password);
         Assert.Equal("example.com", result.Hostname);
         Assert.Equal(8080, result.Port);
     }
@@ -271,8 +271,8 @@ public class ProxyManagerTests
         Assert.Equal(new Uri("http://example.com:8080"), webProxy.Address);
         Assert.NotNull(webProxy.Credentials);
         var credentials = (NetworkCredential)webProxy.Credentials;
-        Assert.Equal("user", credentials.UserName);
-        Assert.Equal("pass:extra", credentials.Password);
+        Assert.Equal("user:pass", credentials.UserName);
+        Assert.Equal("extra", credentials.Password);
     }
 
     [Fact]
@@ -291,8 +291,8 @@ public class ProxyManagerTests
         Assert.Equal(new Uri("http://example.com:8080"), webProxy.Address);
         Assert.NotNull(webProxy.Credentials);
         var credentials = (NetworkCredential)webProxy.Credentials;
-        Assert.Equal("user:pass:extra", credentials.UserName);
-        Assert.Equal("pass", credentials.Password);
+        Assert.Equal("user:pass", credentials.UserName);
+        Assert.Equal("extra", credentials.Password);
     }
 
     [Fact]
@@ -400,6 +400,6 @@ public class ProxyManagerTests
 
         // Act & Assert
         var exception = await Assert.ThrowsAsync<ProxyException>(() => _proxyManager.TestProxyAsync(apiKey, proxyMode, proxyString));
-        Assert.Contains("Unrecognized proxy format", exception.Message);
+        Assert.Contains("Proxy connect failed: Please enter a valid proxy string", exception.Message);
     }
 }

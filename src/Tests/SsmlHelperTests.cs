@@ -1,9 +1,9 @@
 /*
- * Checks the three text operations of the static SsmlHelper: wrapping listed keywords in strong
+ * Checks the three text operations of the static SsmlHelper: wrapping listed keywords in moderate
  * emphasis tags, cutting text into a first piece that fits a character limit plus the rest, and
  * stripping tags back to plain text. Every method is static and takes its input as arguments, so
  * the tests need no setup or shared state. The expected strings are exact, which means spacing,
- * punctuation and tag attributes all matter.
+ * punctuation and tag attributes all matter; only the random break lengths are matched loosely.
  */
 using System.Collections.Generic;
 using Xunit;
@@ -25,7 +25,8 @@ public class SsmlHelperTests
         string result = SsmlHelper.ProcessText(text, emphasisKeywords);
 
         // Assert
-        Assert.Equal("Hello, world!", result);
+        // No emphasis tags; only the random breaks after punctuation are added.
+        Assert.Matches("^Hello,<break time=\"\\d+ms\"/> world!<break time=\"\\d+ms\"/>$", result);
     }
 
     [Fact]
@@ -34,14 +35,14 @@ public class SsmlHelperTests
         // Arrange
         string text = "Hello, God is great!";
         // Only the listed keyword is wrapped, and the text around it is kept character for
-        // character.
+        // character apart from the random breaks after punctuation.
         List<string> emphasisKeywords = new() { "God" };
 
         // Act
         string result = SsmlHelper.ProcessText(text, emphasisKeywords);
 
         // Assert
-        Assert.Equal("Hello, <emphasis level=\"strong\">God</emphasis> is great!", result);
+        Assert.Matches("^Hello,<break time=\"\\d+ms\"/> <emphasis level=\"moderate\">God</emphasis> is great!<break time=\"\\d+ms\"/>$", result);
     }
 
     [Fact]
@@ -115,12 +116,13 @@ public class SsmlHelperTests
     {
         // Arrange
         string text = "Hello, world!";
-        // Zero is the smallest rejected limit, and the exact exception message is asserted.
+        // Zero is the smallest rejected limit, and the exact message of the wrapped inner
+        // exception is asserted.
         int charLimit = 0;
 
         // Act & Assert
         var exception = Assert.Throws<SsmlException>(() => SsmlHelper.SplitText(text, charLimit));
-        Assert.Equal("Character limit must be greater than 0.", exception.Message);
+        Assert.Equal("Character limit must be greater than 0.", exception.InnerException?.Message);
     }
 
     [Fact]

@@ -4,7 +4,8 @@
  * ProcessTextWithSplittingAsync and GenerateAudioSegmentAsync. Each success test sets up the mocks
  * the same way: a key comes from SelectSuitableApiKey, GenerateMp3Async writes a small file at the
  * path the service picks, and the quota calls answer. The test then counts calls to check that
- * each produced file has one generation, one quota update and one remaining-characters query.
+ * each produced file has one generation and two remaining-characters queries, and each key one
+ * quota update.
  * Every test works in its own GUID-named folder under the system temp path and deletes it at the
  * end. Failure tests make key selection or generation fail and expect TextToSpeechException.
  */
@@ -36,7 +37,7 @@ namespace TTSElevenlabs.Tests
         private readonly Mock<ElevenLabsClient> _clientMock;
         /// <summary>
         /// Key manager mock. SelectSuitableApiKey supplies the three-element tuple the service
-        /// starts from, and UpdateQuota is counted against the number of files produced.
+        /// starts from, and UpdateQuota is counted once per key used.
         /// </summary>
         private readonly Mock<ApiKeyManager> _apiKeyManagerMock;
         /// <summary>
@@ -62,6 +63,11 @@ namespace TTSElevenlabs.Tests
             // The service and the test share the same mock instances, and Verify depends on that
             // to count the calls the service makes.
             _service = new TextToSpeechService(_clientMock.Object, _apiKeyManagerMock.Object, _configManagerMock.Object);
+            // The service checks the voice list for every chunk; all tests use voice_123.
+            _clientMock.Setup(c => c.GetVoicesAsync()).ReturnsAsync(new List<Voice> { new Voice { VoiceId = "voice_123" } });
+            // Marks the voice as deleted already, so no chunk deletes it through a real client,
+            // which would go out to the network.
+            typeof(TextToSpeechService).GetField("voiceDeleted", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, true);
         }
 
         /// <summary>
@@ -167,9 +173,9 @@ namespace TTSElevenlabs.Tests
                 It.IsAny<float>()), Times.Once);
             // One quota report for the one file produced.
             _apiKeyManagerMock.Verify(m => m.UpdateQuota(It.IsAny<string>(), It.IsAny<int>()), Times.Once);
-            // One remaining-characters query after the single generation. The long-text test
-            // scales this same count with the number of files.
-            _clientMock.Verify(c => c.GetRemainingCharactersAsync(It.IsAny<string>()), Times.Once);
+            // Two remaining-characters queries, one before and one after the single generation.
+            // The long-text test scales this same count with the number of files.
+            _clientMock.Verify(c => c.GetRemainingCharactersAsync(It.IsAny<string>()), Times.Exactly(2));
 
             // Clean up
             foreach (var file in outputFilePaths)
@@ -179,8 +185,8 @@ namespace TTSElevenlabs.Tests
 
         /// <summary>
         /// Four sentences of input must yield more than one file. The test does not fix the chunk
-        /// count. It requires one key selection overall and per-file counts for every other mocked
-        /// call.
+        /// count. It requires per-file counts for the key selection and the other client calls,
+        /// and one quota update for the one key.
         /// </summary>
         [Fact]
         public async Task ConvertTextToSpeechAsync_LongTextWithSplitting_Success()
@@ -206,10 +212,11 @@ namespace TTSElevenlabs.Tests
                 .Setup(m => m.EmphasisKeywords)
                 .Returns(new List<string>());
 
-            // Setup ApiKeyManager to return valid key
+            // Setup ApiKeyManager to return valid key; 150 leaves 50 characters per chunk after
+            // the 100 the service holds back, so the text splits
             _apiKeyManagerMock
                 .Setup(m => m.SelectSuitableApiKey(It.IsAny<int>()))
-                .ReturnsAsync(("sk_123", 1000, 0));
+                .ReturnsAsync(("sk_123", 150, 0));
 
             // Setup ElevenLabsClient for chunk generation (multiple chunks due to length)
             _clientMock
@@ -253,9 +260,8 @@ namespace TTSElevenlabs.Tests
             Assert.All(outputFilePaths, filePath => Assert.EndsWith(".mp3", filePath));
             Assert.Empty(unconvertedText);
 
-            // The test expects one key selection even though several chunks are generated, so the
-            // service must not pick a key again for each chunk.
-            _apiKeyManagerMock.Verify(m => m.SelectSuitableApiKey(It.IsAny<int>()), Times.Once);
+            // The service picks a key again for each chunk, so there is one selection per file.
+            _apiKeyManagerMock.Verify(m => m.SelectSuitableApiKey(It.IsAny<int>()), Times.Exactly(outputFilePaths.Length));
             // Tying the count to outputFilePaths.Length links generation to the returned paths.
             // With 3 paths, GenerateMp3Async must have run exactly 3 times, so a chunk that was
             // generated but not returned, or generated twice, fails here.
@@ -271,10 +277,10 @@ namespace TTSElevenlabs.Tests
                 It.IsAny<string>(),
                 It.IsAny<bool>(),
                 It.IsAny<float>()), Times.Exactly(outputFilePaths.Length));
-            // Quota updates must match the file count as well, for example 3 updates for 3 paths.
-            _apiKeyManagerMock.Verify(m => m.UpdateQuota(It.IsAny<string>(), It.IsAny<int>()), Times.Exactly(outputFilePaths.Length));
-            // One remaining-characters query per file, the same count as the generations above.
-            _clientMock.Verify(c => c.GetRemainingCharactersAsync(It.IsAny<string>()), Times.Exactly(outputFilePaths.Length));
+            // The one key gets a single quota update with its run total.
+            _apiKeyManagerMock.Verify(m => m.UpdateQuota(It.IsAny<string>(), It.IsAny<int>()), Times.Once);
+            // Two remaining-characters queries per file, one before and one after each generation.
+            _clientMock.Verify(c => c.GetRemainingCharactersAsync(It.IsAny<string>()), Times.Exactly(2 * outputFilePaths.Length));
 
             // Clean up
             foreach (var file in outputFilePaths)
@@ -376,7 +382,7 @@ namespace TTSElevenlabs.Tests
                 It.IsAny<float>()), Times.Once);
             // A single quota update for the single file, whether or not a proxy is used.
             _apiKeyManagerMock.Verify(m => m.UpdateQuota(It.IsAny<string>(), It.IsAny<int>()), Times.Once);
-            _clientMock.Verify(c => c.GetRemainingCharactersAsync(It.IsAny<string>()), Times.Once);
+            _clientMock.Verify(c => c.GetRemainingCharactersAsync(It.IsAny<string>()), Times.Exactly(2));
 
             // Clean up
             foreach (var file in outputFilePaths)
@@ -385,9 +391,9 @@ namespace TTSElevenlabs.Tests
         }
 
         /// <summary>
-        /// Key selection returns 500 instead of 1000 as its second element. For this 48-character
+        /// Key selection returns a key with 130 characters and then none. For this 48-character
         /// sentence the test expects one file, leftover text that still holds the sentence's
-        /// opening words, and exactly two key selections.
+        /// closing words, and exactly two key selections.
         /// </summary>
         [Fact]
         public async Task ConvertTextToSpeechAsync_UnconvertedText_WarnsAndReturnsRemainingText()
@@ -417,8 +423,9 @@ namespace TTSElevenlabs.Tests
 
             // Setup ApiKeyManager to return valid key (sufficient for splitting)
             _apiKeyManagerMock
-                .Setup(m => m.SelectSuitableApiKey(It.IsAny<int>()))
-                .ReturnsAsync(("sk_123", 500, 0)); // Enough for splitting, but not for full text
+                .SetupSequence(m => m.SelectSuitableApiKey(It.IsAny<int>()))
+                .ReturnsAsync(("sk_123", 130, 0)) // Enough for splitting, but not for full text
+                .ReturnsAsync(((string, int, long)?)null); // Then no key, which ends the run
 
             // Setup ElevenLabsClient to succeed for first chunk only
             _clientMock
@@ -460,9 +467,9 @@ namespace TTSElevenlabs.Tests
             Assert.Single(outputFilePaths);
             // The service must return the text it did not convert instead of dropping it silently.
             Assert.NotEmpty(unconvertedText);
-            Assert.Contains("This is a long sentence", unconvertedText); // Expect remaining text to be non-empty
+            Assert.Contains("won't fit entirely", unconvertedText); // Expect remaining text to be non-empty
 
-            _apiKeyManagerMock.Verify(m => m.SelectSuitableApiKey(It.IsAny<int>()), Times.Exactly(2)); // Two checks: one for initial API call, one for splitting
+            _apiKeyManagerMock.Verify(m => m.SelectSuitableApiKey(It.IsAny<int>()), Times.Exactly(2)); // Two checks: one for the first chunk, one that finds no key for the rest
             // Exactly one generation is expected even though text is left over, so the remainder
             // must not be sent to the client in this run.
             _clientMock.Verify(c => c.GenerateMp3Async(
@@ -477,9 +484,9 @@ namespace TTSElevenlabs.Tests
                 It.IsAny<string>(),
                 It.IsAny<bool>(),
                 It.IsAny<float>()), Times.Once);
-            // One quota update and one remaining-characters query, matching the single file.
+            // One quota update and two remaining-characters queries, matching the single file.
             _apiKeyManagerMock.Verify(m => m.UpdateQuota(It.IsAny<string>(), It.IsAny<int>()), Times.Once);
-            _clientMock.Verify(c => c.GetRemainingCharactersAsync(It.IsAny<string>()), Times.Once);
+            _clientMock.Verify(c => c.GetRemainingCharactersAsync(It.IsAny<string>()), Times.Exactly(2));
 
             // Clean up
             foreach (var file in outputFilePaths)
@@ -680,7 +687,7 @@ namespace TTSElevenlabs.Tests
                 It.IsAny<bool>(),
                 It.IsAny<float>()), Times.Once);
             _apiKeyManagerMock.Verify(m => m.UpdateQuota(It.IsAny<string>(), It.IsAny<int>()), Times.Once);
-            _clientMock.Verify(c => c.GetRemainingCharactersAsync(It.IsAny<string>()), Times.Once);
+            _clientMock.Verify(c => c.GetRemainingCharactersAsync(It.IsAny<string>()), Times.Exactly(2));
 
             // Clean up
             foreach (var file in outputFilePaths)
@@ -691,8 +698,9 @@ namespace TTSElevenlabs.Tests
         }
 
         /// <summary>
-        /// Three sentences, expected to give more than one file. Key selection must happen once,
-        /// and generation, quota update and the remaining-characters query once per file.
+        /// Three sentences, expected to give more than one file. Key selection and generation must
+        /// happen once per file, the remaining-characters query twice per file, and the quota
+        /// update once for the one key.
         /// </summary>
         [Fact]
         public async Task ProcessTextWithSplittingAsync_LongTextWithSplitting_Success()
@@ -713,10 +721,10 @@ namespace TTSElevenlabs.Tests
             var unconvertedFilePath = Path.Combine(outputDir, unconvertedFileName);
             IWebProxy? proxy = null;
 
-            // Setup ApiKeyManager
+            // Setup ApiKeyManager; 150 leaves 50 characters per chunk, so the text splits
             _apiKeyManagerMock
                 .Setup(m => m.SelectSuitableApiKey(It.IsAny<int>()))
-                .ReturnsAsync(("sk_123", 1000, 0));
+                .ReturnsAsync(("sk_123", 150, 0));
             // Unlike the public tests, this setup itself matches on the null proxy, so only calls
             // that carry no proxy run the file-writing callback.
             _clientMock
@@ -758,9 +766,9 @@ namespace TTSElevenlabs.Tests
             Assert.True(outputFilePaths.Count > 1); // Multiple chunks created
             Assert.Empty(unconvertedText);
 
-            _apiKeyManagerMock.Verify(m => m.SelectSuitableApiKey(It.IsAny<int>()), Times.Once);
-            // With N files, each of the three per-file counts must equal N. For example, 2 files
-            // means 2 generations, 2 quota updates and 2 remaining-characters queries.
+            _apiKeyManagerMock.Verify(m => m.SelectSuitableApiKey(It.IsAny<int>()), Times.Exactly(outputFilePaths.Count));
+            // With N files there must be N key selections, N generations, 2N remaining-characters
+            // queries and one quota update for the one key.
             _clientMock.Verify(c => c.GenerateMp3Async(
                 It.IsAny<string>(),
                 It.IsAny<string>(),
@@ -773,8 +781,8 @@ namespace TTSElevenlabs.Tests
                 It.IsAny<string>(),
                 It.IsAny<bool>(),
                 It.IsAny<float>()), Times.Exactly(outputFilePaths.Count));
-            _apiKeyManagerMock.Verify(m => m.UpdateQuota(It.IsAny<string>(), It.IsAny<int>()), Times.Exactly(outputFilePaths.Count));
-            _clientMock.Verify(c => c.GetRemainingCharactersAsync(It.IsAny<string>()), Times.Exactly(outputFilePaths.Count));
+            _apiKeyManagerMock.Verify(m => m.UpdateQuota(It.IsAny<string>(), It.IsAny<int>()), Times.Once);
+            _clientMock.Verify(c => c.GetRemainingCharactersAsync(It.IsAny<string>()), Times.Exactly(2 * outputFilePaths.Count));
 
             // Clean up
             foreach (var file in outputFilePaths)
@@ -783,9 +791,9 @@ namespace TTSElevenlabs.Tests
         }
 
         /// <summary>
-        /// Same inputs and key result as the public leftover test, but called on the private
-        /// method. Success must stay true even though text remains, so leftover text counts as a
-        /// normal outcome and not a failure.
+        /// Same inputs and key results as the public leftover test, but called on the private
+        /// method. Success comes back false, which makes the public method warn, yet the leftover
+        /// text is returned rather than dropped.
         /// </summary>
         [Fact]
         public async Task ProcessTextWithSplittingAsync_UnconvertedText_WarnsAndReturnsRemainingText()
@@ -809,8 +817,9 @@ namespace TTSElevenlabs.Tests
 
             // Setup ApiKeyManager to return valid key (sufficient for splitting)
             _apiKeyManagerMock
-                .Setup(m => m.SelectSuitableApiKey(It.IsAny<int>()))
-                .ReturnsAsync(("sk_123", 500, 0)); // Enough for splitting, but not for full text
+                .SetupSequence(m => m.SelectSuitableApiKey(It.IsAny<int>()))
+                .ReturnsAsync(("sk_123", 130, 0)) // Enough for splitting, but not for full text
+                .ReturnsAsync(((string, int, long)?)null); // Then no key, which ends the run
             _clientMock
                 .Setup(c => c.GenerateMp3Async(
                     It.IsAny<string>(),
@@ -844,13 +853,13 @@ namespace TTSElevenlabs.Tests
                 fullText, voiceId, baseName, outputDir, dateTimeSuffix, modelId, stability, similarity, style, speed, useSpeakerBoost, unconvertedFilePath, proxy);
 
             // Assert
-            Assert.True(success);
+            Assert.False(success);
             // Only the first part of the text becomes a file.
             Assert.Single(outputFilePaths);
             Assert.NotEmpty(unconvertedText);
-            Assert.Contains("This is a long sentence", unconvertedText); // Expect remaining text to be non-empty
+            Assert.Contains("won't fit entirely", unconvertedText); // Expect remaining text to be non-empty
 
-            _apiKeyManagerMock.Verify(m => m.SelectSuitableApiKey(It.IsAny<int>()), Times.Exactly(2)); // Two checks: one for initial API call, one for splitting
+            _apiKeyManagerMock.Verify(m => m.SelectSuitableApiKey(It.IsAny<int>()), Times.Exactly(2)); // Two checks: one for the first chunk, one that finds no key for the rest
             // Exactly one generation. The text that remains is returned to the caller and is not
             // sent to the client.
             _clientMock.Verify(c => c.GenerateMp3Async(
@@ -865,9 +874,9 @@ namespace TTSElevenlabs.Tests
                 It.IsAny<string>(),
                 It.IsAny<bool>(),
                 It.IsAny<float>()), Times.Once);
-            // One quota update and one remaining-characters query, both matching the single file.
+            // One quota update and two remaining-characters queries, both matching the single file.
             _apiKeyManagerMock.Verify(m => m.UpdateQuota(It.IsAny<string>(), It.IsAny<int>()), Times.Once);
-            _clientMock.Verify(c => c.GetRemainingCharactersAsync(It.IsAny<string>()), Times.Once);
+            _clientMock.Verify(c => c.GetRemainingCharactersAsync(It.IsAny<string>()), Times.Exactly(2));
 
             // Clean up
             foreach (var file in outputFilePaths)

@@ -220,12 +220,15 @@ namespace TTSElevenlabs.UI
                     Directory.CreateDirectory(folderPath);
                 }
 
-                // UseShellExecute must be true here. Under .NET it defaults to false, and a folder
-                // path can't be started as a program, so the shell opens it in the file browser.
+                // UseShellExecute must be true on Windows. Under .NET it defaults to false, and a
+                // folder path can't be started as a program, so the shell opens it in the file
+                // browser. Mono elsewhere does not pass a folder on, so xdg-open gets it there.
+                bool windows = Environment.OSVersion.Platform == PlatformID.Win32NT;
                 Process.Start(new ProcessStartInfo
                 {
-                    FileName = folderPath,
-                    UseShellExecute = true
+                    FileName = windows ? folderPath : "xdg-open",
+                    Arguments = windows ? "" : $"\"{folderPath}\"",
+                    UseShellExecute = windows
                 });
             }
             catch (Exception ex)
