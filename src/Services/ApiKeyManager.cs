@@ -1,8 +1,9 @@
 /*
  * Chooses the API key for each chunk of a conversion and keeps the key history's quota figures.
- * Selection tries the keys with the most cached characters first, refreshes the chosen key's count
- * from the speech API and stores it. A key qualifies only when it holds more than the 100
- * characters that TextToSpeechService holds back, so the service can always cut a chunk from it.
+ * Selection tries the keys with the most cached characters first, refreshes each tried key's count
+ * from the speech API and stores it; cached counts are only estimates. A key qualifies only when it
+ * holds more than the 100 characters that TextToSpeechService holds back, so the service can
+ * always cut a chunk from it.
  */
 using TTSElevenlabs.Exceptions;
 using TTSElevenlabs.Models;
@@ -36,7 +37,7 @@ namespace TTSElevenlabs.Services
         public virtual async Task<(string ApiKey, int RemainingChars, long ResetDateUnix)?> SelectSuitableApiKey(int requiredChars)
         {
             _apiHistory = _configManager.LoadApiHistory();
-            foreach (var entry in _apiHistory.Where(e => e.RemainingChars > ReservedChars).OrderByDescending(e => e.RemainingChars).ToList())
+            foreach (var entry in _apiHistory.OrderByDescending(e => e.RemainingChars).ToList())
             {
                 try
                 {

@@ -1097,7 +1097,7 @@ namespace TTSElevenlabs.UI
             this.dgvVoiceList.Location = new System.Drawing.Point(16, 45);
             this.dgvVoiceList.Name = "dgvVoiceList";
             this.dgvVoiceList.RowHeadersWidth = 50;
-            this.dgvVoiceList.RowTemplate.Height = 10;
+            this.dgvVoiceList.RowTemplate.Height = 24;
             this.dgvVoiceList.Size = new System.Drawing.Size(1302, 709);
             this.dgvVoiceList.TabIndex = 1;
             this.dgvVoiceList.CellClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.DgvVoiceList_CellClick);
