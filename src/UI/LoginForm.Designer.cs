@@ -141,7 +141,7 @@ namespace TTSElevenlabs.UI
             this.Name = "LoginForm";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "TXT ➝ Multi SSML + MP3 Generator | Contact: GALRITEC";
-            this.Load += new System.EventHandler(this.LoginForm_Load);
+            this.Shown += new System.EventHandler(this.LoginForm_Load);
             this.ResumeLayout(false);
             this.PerformLayout();
         }

@@ -70,7 +70,8 @@ namespace TTSElevenlabs.UI
 
         /// <summary>
         /// This is async void because it is an event handler, so exceptions after the first await
-        /// must be caught here; nothing else can observe them.
+        /// must be caught here; nothing else can observe them. It runs when the form is first
+        /// shown, so the status label it reveals is drawn under Mono too.
         /// </summary>
         private async void LoginForm_Load(object sender, EventArgs e)
         {
