@@ -10,6 +10,7 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
+using System.Text.Json;
 using Microsoft.Extensions.DependencyInjection;
 using TTSElevenlabs.Models;
 using TTSElevenlabs.Services;
@@ -114,6 +115,16 @@ namespace TTSElevenlabs.Tests
                 Application.DoEvents();
                 Thread.Sleep(20);
             }
+        }
+
+        /// <summary>
+        /// The characters all keys still hold, as the key-history stand-in reports them.
+        /// </summary>
+        private static async Task<int> StandInRemainingChars()
+        {
+            using var http = new HttpClient();
+            string json = await http.GetStringAsync(Environment.GetEnvironmentVariable("TTS_HISTORY_URL") + "0A1B2C3D4E5F/api_history.json");
+            return JsonSerializer.Deserialize<List<ApiHistoryEntry>>(json).Sum(e => e.RemainingChars);
         }
 
         private static LoginForm ShowLogin(IServiceProvider services)
@@ -262,11 +273,16 @@ namespace TTSElevenlabs.Tests
             OnUiThread(services =>
             {
                 var form = OpenMain(services);
+                var quota = Get<Label>(form, "lblQuota");
+                int before = int.Parse(quota.Text.Substring("Remaining: ".Length));
                 Click(form, "btnStart");
                 Assert.False(Get<Button>(form, "btnSetDefault").Enabled);
                 WaitFor(() => _boxes.Any(b => b.StartsWith("Conversion Complete")));
                 WaitFor(() => Get<Button>(form, "btnStart").Enabled);
                 Assert.Equal("", Get<TextBox>(form, "txtInputText").Text);
+                int after = Task.Run(StandInRemainingChars).Result;
+                Assert.True(after < before);
+                WaitFor(() => quota.Text == $"Remaining: {after}", 10);
                 Click(form, "btnStart");
                 Assert.Contains("Text Required: Please enter text or select a file.", _boxes);
             });
@@ -365,6 +381,11 @@ namespace TTSElevenlabs.Tests
                 Click(form, "btnServerProxyPort2");
                 Assert.Equal("Port2", Get<string>(form, "selectedServerProxy"));
                 Assert.Equal(System.Drawing.Color.SteelBlue, Get<Button>(form, "btnServerProxyPort2").BackColor);
+                foreach (var name in new[] { "btnTestProxy", "rbServerProxy", "btnServerProxyPort1", "btnServerProxyPort2" })
+                {
+                    var control = Get<Control>(form, name);
+                    Assert.True(form.ClientRectangle.Contains(form.RectangleToClient(control.RectangleToScreen(control.ClientRectangle))), name + " lies outside the window");
+                }
             });
         }
 

@@ -906,7 +906,7 @@ namespace TTSElevenlabs.UI
             // 
             // groupProxy
             // 
-            this.groupProxy.AutoSize = true;
+            this.groupProxy.AutoSize = false;
             this.groupProxy.Controls.Add(this.tableLayoutProxy);
             this.groupProxy.Font = new System.Drawing.Font("Arial", 9F, System.Drawing.FontStyle.Bold);
             this.groupProxy.ForeColor = System.Drawing.Color.DarkSlateGray;

@@ -1,9 +1,9 @@
 /*
  * Adds to the main window the label helpers, voice loading, the voice list, preview playback and
  * the designer's handlers for text input, conversion and proxies. Quota figures come from the key
- * history, each key refreshed from the speech API at most once per cacheDuration. A conversion
- * disables buttonsToToggle, shows the elapsed seconds on the start button and afterwards puts the
- * unspoken rest back into the text box.
+ * history, each key refreshed from the speech API at most once per cacheDuration and after every
+ * conversion. A conversion disables buttonsToToggle, shows the elapsed seconds on the start button
+ * and afterwards puts the unspoken rest back into the text box.
  */
 using System.ComponentModel;
 using System.Net;
@@ -279,6 +279,11 @@ namespace TTSElevenlabs.UI
                 foreach (var button in buttonsToToggle) button.Enabled = true;
                 // The port buttons stay as the login and the proxy mode allow.
                 ProxyModeChanged(this, EventArgs.Empty);
+                // The run spent characters, so every key's count is asked for anew.
+                lock (cacheLock)
+                {
+                    quotaCache.Clear();
+                }
                 await UpdateQuotaLabels();
             }
         }
