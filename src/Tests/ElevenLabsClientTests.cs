@@ -33,12 +33,7 @@ public class ElevenLabsClientTests : IDisposable
 
     public void Dispose() => typeof(ElevenLabsClient).GetField("_httpClient", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, _sharedClient);
 
-    private static async Task<string> StandInKey()
-    {
-        using var http = new HttpClient();
-        string json = await http.GetStringAsync(Environment.GetEnvironmentVariable("TTS_HISTORY_URL") + "0A1B2C3D4E5F/api_history.json");
-        return JsonSerializer.Deserialize<List<ApiHistoryEntry>>(json)[0].ApiKey;
-    }
+    private static async Task<string> StandInKey() => (await TestSetup.StandInHistory())[0].ApiKey;
 
     public ElevenLabsClientTests()
     {

@@ -10,7 +10,6 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
-using System.Text.Json;
 using Microsoft.Extensions.DependencyInjection;
 using TTSElevenlabs.Models;
 using TTSElevenlabs.Services;
@@ -115,16 +114,6 @@ namespace TTSElevenlabs.Tests
                 Application.DoEvents();
                 Thread.Sleep(20);
             }
-        }
-
-        /// <summary>
-        /// The characters all keys still hold, as the key-history stand-in reports them.
-        /// </summary>
-        private static async Task<int> StandInRemainingChars()
-        {
-            using var http = new HttpClient();
-            string json = await http.GetStringAsync(Environment.GetEnvironmentVariable("TTS_HISTORY_URL") + "0A1B2C3D4E5F/api_history.json");
-            return JsonSerializer.Deserialize<List<ApiHistoryEntry>>(json).Sum(e => e.RemainingChars);
         }
 
         private static LoginForm ShowLogin(IServiceProvider services)
@@ -280,7 +269,7 @@ namespace TTSElevenlabs.Tests
                 WaitFor(() => _boxes.Any(b => b.StartsWith("Conversion Complete")));
                 WaitFor(() => Get<Button>(form, "btnStart").Enabled);
                 Assert.Equal("", Get<TextBox>(form, "txtInputText").Text);
-                int after = Task.Run(StandInRemainingChars).Result;
+                int after = Task.Run(TestSetup.StandInHistory).Result.Sum(e => e.RemainingChars);
                 Assert.True(after < before);
                 WaitFor(() => quota.Text == $"Remaining: {after}", 10);
                 Click(form, "btnStart");
