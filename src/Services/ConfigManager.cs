@@ -224,9 +224,10 @@ namespace TTSElevenlabs.Services
                                 if (serverLastModified.HasValue)
                                 {
                                     await File.WriteAllTextAsync(historyLastModifiedFile, serverLastModified.Value.ToString("O", CultureInfo.InvariantCulture));
-                                    DateTime localModTime = new FileInfo(historyFile).LastWriteTimeUtc;
-                                    await File.WriteAllTextAsync(historyLocalModifiedFile, localModTime.ToString("O", CultureInfo.InvariantCulture));
                                 }
+                                // The program's own write, so it is not taken for a manual edit
+                                DateTime localModTime = new FileInfo(historyFile).LastWriteTimeUtc;
+                                await File.WriteAllTextAsync(historyLocalModifiedFile, localModTime.ToString("O", CultureInfo.InvariantCulture));
                                 return;
                             }
                             catch (Exception saveEx)

@@ -111,7 +111,7 @@ namespace TTSElevenlabs.Services
 
                     // Only 304 Not Modified short-circuits to the cached file; any other status,
                     // even an error, moves on to the full GET.
-                    HttpResponseMessage headResponse = await _httpClient.SendAsync(headRequest);
+                    using HttpResponseMessage headResponse = await _httpClient.SendAsync(headRequest);
                     if (headResponse.StatusCode == HttpStatusCode.NotModified)
                     {
                         voices = await FallbackToLocalVoiceList();
@@ -466,7 +466,7 @@ namespace TTSElevenlabs.Services
                 var request = new HttpRequestMessage(HttpMethod.Get, "user/subscription");
                 request.Headers.Add("xi-api-key", apiKey);
 
-                HttpResponseMessage response = await _httpClient.SendAsync(request);
+                using HttpResponseMessage response = await _httpClient.SendAsync(request);
                 if (!response.IsSuccessStatusCode)
                 {
                     string errorContent = await response.Content.ReadAsStringAsync();
@@ -519,7 +519,7 @@ namespace TTSElevenlabs.Services
                     var request = new HttpRequestMessage(HttpMethod.Get, "user");
                     request.Headers.Add("xi-api-key", apiKey);
 
-                    HttpResponseMessage response = await proxyClient.SendAsync(request);
+                    using HttpResponseMessage response = await proxyClient.SendAsync(request);
                     if (response.IsSuccessStatusCode)
                     {
                         Logger.Info("Proxy connect successful.");
@@ -553,7 +553,7 @@ namespace TTSElevenlabs.Services
                 var request = new HttpRequestMessage(HttpMethod.Delete, $"voices/{voiceId}");
                 request.Headers.Add("xi-api-key", apiKey);
 
-                HttpResponseMessage response = await _httpClient.SendAsync(request);
+                using HttpResponseMessage response = await _httpClient.SendAsync(request);
                 if (!response.IsSuccessStatusCode)
                 {
                     string errorContent = await response.Content.ReadAsStringAsync();

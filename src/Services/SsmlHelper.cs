@@ -67,7 +67,9 @@ namespace TTSElevenlabs.Services
                         // length sort above, which the outer catch turns into SsmlException.
                         if (!string.IsNullOrWhiteSpace(keyword))
                         {
-                            string pattern = @"\b" + Regex.Escape(keyword) + @"\b";
+                            // The lookaheads skip text inside a tag and inside an emphasis already
+                            // added for a longer keyword, so no tag is nested or broken.
+                            string pattern = @"\b" + Regex.Escape(keyword) + @"\b(?![^<]*>)(?![^<]*</emphasis>)";
                             string replacement = @"<emphasis level=""moderate"">" + keyword + @"</emphasis>";
                             processedText = Regex.Replace(processedText, pattern, replacement, RegexOptions.IgnoreCase);
                         }
@@ -186,7 +188,10 @@ namespace TTSElevenlabs.Services
                     }
                     else if (!inTag)
                     {
-                        plainIndex++;
+                        // Counted as ExtractPlainText counts: leading whitespace is trimmed there,
+                        // and an entity such as &amp; is one character, never cut in two.
+                        if (plainIndex > 0 || !char.IsWhiteSpace(text[i])) plainIndex++;
+                        if (text[i] == '&') i += Math.Max(0, Regex.Match(text.Substring(i), "^&(amp|lt|gt|quot|apos);").Length - 1);
                     }
 
                     if (plainIndex <= splitIndex)
@@ -194,6 +199,12 @@ namespace TTSElevenlabs.Services
                         originalIndex = i + 1;
                     }
                 }
+
+                // The break after a mark stays in the chunk with the mark.
+                originalIndex += Regex.Match(text.Substring(originalIndex), "^<break[^>]*/>").Length;
+                // A cut inside an emphasised keyword moves back to before its opening tag.
+                int emphasisStart = text.Substring(0, originalIndex).LastIndexOf("<emphasis", StringComparison.Ordinal);
+                if (emphasisStart > 0 && text.IndexOf("</emphasis>", emphasisStart, StringComparison.Ordinal) >= originalIndex) originalIndex = emphasisStart;
 
                 // Ensure the chunk respects the character limit by checking plain text
                 string chunk = text.Substring(0, originalIndex).Trim();
@@ -243,12 +254,13 @@ namespace TTSElevenlabs.Services
                 string plainText = Regex.Replace(ssmlText, @"<[^>]+>", string.Empty);
 
                 // Unescape special characters
+                // &amp; goes last, so text that read "&lt;" before escaping is not unescaped twice.
                 plainText = plainText
-                    .Replace("&amp;", "&")
                     .Replace("&lt;", "<")
                     .Replace("&gt;", ">")
                     .Replace("&quot;", "\"")
-                    .Replace("&apos;", "'");
+                    .Replace("&apos;", "'")
+                    .Replace("&amp;", "&");
 
                 // Callers therefore measure length without leading or trailing whitespace. For
                 // example, "<speak> Hi &amp; bye </speak>" gives "Hi & bye", which is 8
@@ -282,7 +294,8 @@ namespace TTSElevenlabs.Services
                 };
 
             // Insert breaks after specific punctuation
-            string result = Regex.Replace(text, @"([.?!,:])(\s*)", match =>
+            // No break goes between digits, as in "3.5", "1,000" or "10:30".
+            string result = Regex.Replace(text, @"([.?!,:])(?!(?<=\d[.,:])\d)(\s*)", match =>
             {
                 // Each match is a punctuation mark plus the whitespace after it, and the break
                 // goes between the two. For example, "Hi, there" becomes "Hi,<break time="412ms"/>

@@ -27,6 +27,8 @@ public class SsmlHelperTests
         // Assert
         // No emphasis tags; only the random breaks after punctuation are added.
         Assert.Matches("^Hello,<break time=\"\\d+ms\"/> world!<break time=\"\\d+ms\"/>$", result);
+        // Marks between digits are part of a number and get no break.
+        Assert.Matches("^It is 3.5 by 1,000 at 10:30.<break time=\"\\d+ms\"/>$", SsmlHelper.ProcessText("It is 3.5 by 1,000 at 10:30.", emphasisKeywords));
     }
 
     [Fact]
@@ -92,6 +94,22 @@ public class SsmlHelperTests
         // Assert
         Assert.Equal("Hello, world!", processedText);
         Assert.Equal("This is a test sentence. Another sentence here.", remainingText);
+    }
+
+    [Fact]
+    public void SplitText_ProcessedText_KeepsMarksBreaksAndEntitiesWhole()
+    {
+        // Each cut falls after a period; the period and its break stay in the chunk, also when the
+        // rest of an earlier cut is split again.
+        var (first, rest) = SsmlHelper.SplitText(SsmlHelper.ProcessText("One two. Three four. Five six.", new()), 10);
+        var (second, last) = SsmlHelper.SplitText(rest, 12);
+        Assert.Matches("^One two.<break time=\"\\d+ms\"/>$", first);
+        Assert.Matches("^Three four.<break time=\"\\d+ms\"/>$", second);
+        Assert.Matches("^Five six.<break time=\"\\d+ms\"/>$", last);
+        // An escaped character counts as one and is never cut in two.
+        var (chunk, remaining) = SsmlHelper.SplitText(SsmlHelper.ProcessText("Tom & Jerry \"run\" fast today", new()), 19);
+        Assert.Equal("Tom &amp; Jerry &quot;run&quot;", chunk);
+        Assert.Equal("fast today", remaining);
     }
 
     [Fact]

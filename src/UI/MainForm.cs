@@ -390,7 +390,7 @@ namespace TTSElevenlabs.UI
         /// Async void event handler. Every error is caught and shown, so none escapes to the UI
         /// thread. VoiceId is trimmed and required, while the name may be empty. Duplicates are
         /// found by exact, case-sensitive comparison with the VoiceId values in voices. The voice
-        /// is added to the list, written to the file, and the list view is rebuilt.
+        /// is written to the file, added to the list, and the list view is rebuilt.
         /// </summary>
         private async void BtnAddVoice_Click(object sender, EventArgs e)
         {
@@ -424,11 +424,11 @@ namespace TTSElevenlabs.UI
                     Description = ""
                 };
 
-                // Add to voices list
-                voices.Add(newVoice);
-
                 // Update voice_list.json
                 await UpdateVoiceListJson(newVoice);
+
+                // Added to the voices list only once saved, so a failed save can be retried
+                voices.Add(newVoice);
 
                 // Refresh voice list view
                 LoadVoiceList();
