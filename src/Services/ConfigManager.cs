@@ -72,6 +72,7 @@ namespace TTSElevenlabs.Services
         public async Task InitializeApiHistoryAsync()
         {
             int retryCount = 0;
+            const int maxRetries = 3;
 
             try
             {
@@ -88,169 +89,166 @@ namespace TTSElevenlabs.Services
                 return;
             }
 
-            while (retryCount < 3)
+            while (retryCount < maxRetries)
             {
                 try
                 {
-                    var httpClient = _httpClient;
+                    // Ensure metadata files exist; used to track manual edits
+                    if (!File.Exists(historyLastModifiedFile))
                     {
-                        // Ensure metadata files exist; used to track manual edits
-                        if (!File.Exists(historyLastModifiedFile))
+                        await File.WriteAllTextAsync(historyLastModifiedFile, DateTime.UtcNow.ToString("O"));
+                    }
+                    if (!File.Exists(historyLocalModifiedFile))
+                    {
+                        await File.WriteAllTextAsync(historyLocalModifiedFile, DateTime.UtcNow.ToString("O"));
+                    }
+
+                    // Get local file modification time
+                    DateTime? localFileLastModified = null;
+                    if (File.Exists(historyFile))
+                    {
+                        localFileLastModified = new FileInfo(historyFile).LastWriteTimeUtc; // Use UTC
+                    }
+
+                    // Get stored local modification time
+                    DateTime? storedLocalModified = null;
+                    if (File.Exists(historyLocalModifiedFile))
+                    {
+                        string storedLocalModifiedStr = await File.ReadAllTextAsync(historyLocalModifiedFile);
+                        if (DateTime.TryParse(storedLocalModifiedStr, null, DateTimeStyles.RoundtripKind, out DateTime parsedStoredLocalModified))
                         {
-                            await File.WriteAllTextAsync(historyLastModifiedFile, DateTime.UtcNow.ToString("O"));
+                            storedLocalModified = parsedStoredLocalModified.ToUniversalTime(); // Ensure UTC
                         }
+                        else
+                        {
+                            Logger.Warn($"Invalid stored local modification time: {storedLocalModifiedStr}");
+                        }
+                    }
+
+                    // Get Last-Modified from api_history.lastmodified (server's last-modified)
+                    DateTime? serverLastModified = null;
+                    if (File.Exists(historyLastModifiedFile))
+                    {
+                        string lastModifiedString = await File.ReadAllTextAsync(historyLastModifiedFile);
+                        Logger.Info($"Local Last-Modified for api_history.json: {lastModifiedString}");
+                        if (DateTime.TryParse(lastModifiedString, null, DateTimeStyles.AdjustToUniversal, out DateTime parsedLastModified))
+                        {
+                            serverLastModified = parsedLastModified.ToUniversalTime(); // Ensure UTC
+                        }
+                    }
+
+                    // Create HEAD request to check server file status
+                    using (var headRequest = new HttpRequestMessage(HttpMethod.Head, apiHistoryUrl))
+                    {
+                        if (serverLastModified.HasValue)
+                        {
+                            string lastModified = serverLastModified.Value.ToString("R", CultureInfo.InvariantCulture);
+                            headRequest.Headers.Add("If-Modified-Since", lastModified);
+                        }
+                        var headResponse = await _httpClient.SendAsync(headRequest);
+
+                        // Get Last-Modified from server
+                        DateTime? headLastModified = headResponse.Content.Headers.LastModified?.UtcDateTime;
+                        if (headLastModified.HasValue)
+                        {
+                            serverLastModified = headLastModified;
+                        }
+                        Logger.Info($"Server Last-Modified (UTC): {serverLastModified?.ToString("O")}");
+
+                        // Check if local file was modified by program or manually
+                        bool isModifiedByProgram = localFileLastModified.HasValue && storedLocalModified.HasValue &&
+                                                 localFileLastModified.Value == storedLocalModified.Value;
+                        Logger.Info($"Is modified by program: {isModifiedByProgram}");
+                        bool isServerNewer = localFileLastModified.HasValue && serverLastModified.HasValue &&
+                                           localFileLastModified.Value > serverLastModified.Value;
+                        bool isModifiedManually = localFileLastModified.HasValue && storedLocalModified.HasValue &&
+                                                localFileLastModified.Value != storedLocalModified.Value;
                         if (!File.Exists(historyLocalModifiedFile))
                         {
-                            await File.WriteAllTextAsync(historyLocalModifiedFile, DateTime.UtcNow.ToString("O"));
+                            isModifiedManually = false;
+                            Logger.Info($"No {historyLocalModifiedFile} found, treating as not manually modified.");
                         }
+                        Logger.Info($"Is manually modified: {isModifiedManually}");
 
-                        // Get local file modification time
-                        DateTime? localFileLastModified = null;
-                        if (File.Exists(historyFile))
+                        // Logic for downloading or skipping
+                        if (!isModifiedManually) // Skip checks if file was manually modified
                         {
-                            localFileLastModified = new FileInfo(historyFile).LastWriteTimeUtc; // Use UTC
-                        }
-
-                        // Get stored local modification time
-                        DateTime? storedLocalModified = null;
-                        if (File.Exists(historyLocalModifiedFile))
-                        {
-                            string storedLocalModifiedStr = await File.ReadAllTextAsync(historyLocalModifiedFile);
-                            if (DateTime.TryParse(storedLocalModifiedStr, null, DateTimeStyles.RoundtripKind, out DateTime parsedStoredLocalModified))
+                            if (isServerNewer && isModifiedByProgram) // Local file is newer than the server copy and was modified by program
                             {
-                                storedLocalModified = parsedStoredLocalModified.ToUniversalTime(); // Ensure UTC
+                                return; // Skip download
                             }
-                            else
+                            else if (headResponse.StatusCode == HttpStatusCode.NotModified && !isServerNewer && !isModifiedManually) // No changes on server and no manual edits
                             {
-                                Logger.Warn($"Invalid stored local modification time: {storedLocalModifiedStr}");
+                                return; // Skip download
                             }
                         }
 
-                        // Get Last-Modified from api_history.lastmodified (server's last-modified)
-                        DateTime? serverLastModified = null;
-                        if (File.Exists(historyLastModifiedFile))
+                        // Proceed with GET request
+                        var fullResponse = await _httpClient.GetAsync(apiHistoryUrl);
+                        if (!fullResponse.IsSuccessStatusCode)
                         {
-                            string lastModifiedString = await File.ReadAllTextAsync(historyLastModifiedFile);
-                            Logger.Info($"Local Last-Modified for api_history.json: {lastModifiedString}");
-                            if (DateTime.TryParse(lastModifiedString, null, DateTimeStyles.AdjustToUniversal, out DateTime parsedLastModified))
+                            string errorContent = await fullResponse.Content.ReadAsStringAsync();
+                            Logger.Warn($"Failed to fetch api_history.json from server. Status: {fullResponse.StatusCode}, Reason: {fullResponse.ReasonPhrase}, Details: {errorContent}. Attempt {retryCount + 1}/{maxRetries}.");
+                            retryCount++;
+                            if (retryCount >= maxRetries)
                             {
-                                serverLastModified = parsedLastModified.ToUniversalTime(); // Ensure UTC
+                                Logger.Error($"Failed to fetch API history after {maxRetries} retries. Using local cache.");
+                                return;
                             }
+                            await Task.Delay(1000); // Wait before retrying
+                            continue;
                         }
 
-                        // Create HEAD request to check server file status
-                        using (var headRequest = new HttpRequestMessage(HttpMethod.Head, apiHistoryUrl))
+                        // Verify response is valid JSON
+                        string result = await fullResponse.Content.ReadAsStringAsync();
+                        if (string.IsNullOrWhiteSpace(result) || result.TrimStart().StartsWith("<"))
                         {
+                            Logger.Warn($"Server response is not valid JSON (Content: '{result}'). Falling back to local cache.");
+                            return;
+                        }
+
+                        var newApiHistory = JsonSerializer.Deserialize<List<ApiHistoryEntry>>(result, jsonOptions);
+                        if (newApiHistory == null)
+                        {
+                            Logger.Warn("Server returned a successful response, but the API history could not be deserialized. Using local cache.");
+                            return;
+                        }
+
+                        // Save file to api_history.json
+                        try
+                        {
+                            await File.WriteAllTextAsync(historyFile, result);
+                            // Update server Last-Modified in api_history.lastmodified
+                            serverLastModified = fullResponse.Content.Headers.LastModified?.UtcDateTime;
                             if (serverLastModified.HasValue)
                             {
-                                string lastModified = serverLastModified.Value.ToString("R", CultureInfo.InvariantCulture);
-                                headRequest.Headers.Add("If-Modified-Since", lastModified);
+                                await File.WriteAllTextAsync(historyLastModifiedFile, serverLastModified.Value.ToString("O", CultureInfo.InvariantCulture));
                             }
-                            var headResponse = await httpClient.SendAsync(headRequest);
-
-                            // Get Last-Modified from server
-                            DateTime? headLastModified = headResponse.Content.Headers.LastModified?.UtcDateTime;
-                            if (headLastModified.HasValue)
-                            {
-                                serverLastModified = headLastModified;
-                            }
-                            Logger.Info($"Server Last-Modified (UTC): {serverLastModified?.ToString("O")}");
-
-                            // Check if local file was modified by program or manually
-                            bool isModifiedByProgram = localFileLastModified.HasValue && storedLocalModified.HasValue &&
-                                                     localFileLastModified.Value == storedLocalModified.Value;
-                            Logger.Info($"Is modified by program: {isModifiedByProgram}");
-                            bool isServerNewer = localFileLastModified.HasValue && serverLastModified.HasValue &&
-                                               localFileLastModified.Value > serverLastModified.Value;
-                            bool isModifiedManually = localFileLastModified.HasValue && storedLocalModified.HasValue &&
-                                                    localFileLastModified.Value != storedLocalModified.Value;
-                            if (!File.Exists(historyLocalModifiedFile))
-                            {
-                                isModifiedManually = false;
-                                Logger.Info($"No {historyLocalModifiedFile} found, treating as not manually modified.");
-                            }
-                            Logger.Info($"Is manually modified: {isModifiedManually}");
-
-                            // Logic for downloading or skipping
-                            if (!isModifiedManually) // Skip checks if file was manually modified
-                            {
-                                if (isServerNewer && isModifiedByProgram) // Local file is newer than the server copy and was modified by program
-                                {
-                                    return; // Skip download
-                                }
-                                else if (headResponse.StatusCode == HttpStatusCode.NotModified && !isServerNewer && !isModifiedManually) // No changes on server and no manual edits
-                                {
-                                    return; // Skip download
-                                }
-                            }
-
-                            // Proceed with GET request
-                            var fullResponse = await httpClient.GetAsync(apiHistoryUrl);
-                            if (!fullResponse.IsSuccessStatusCode)
-                            {
-                                string errorContent = await fullResponse.Content.ReadAsStringAsync();
-                                Logger.Warn($"Failed to fetch api_history.json from server. Status: {fullResponse.StatusCode}, Reason: {fullResponse.ReasonPhrase}, Details: {errorContent}. Attempt {retryCount + 1}/{3}.");
-                                retryCount++;
-                                if (retryCount >= 3)
-                                {
-                                    Logger.Error($"Failed to fetch API history after {3} retries. Using local cache.");
-                                    return;
-                                }
-                                await Task.Delay(1000); // Wait before retrying
-                                continue;
-                            }
-
-                            // Verify response is valid JSON
-                            string result = await fullResponse.Content.ReadAsStringAsync();
-                            if (string.IsNullOrWhiteSpace(result) || result.TrimStart().StartsWith("<"))
-                            {
-                                Logger.Warn($"Server response is not valid JSON (Content: '{result}'). Falling back to local cache.");
-                                return;
-                            }
-
-                            var newApiHistory = JsonSerializer.Deserialize<List<ApiHistoryEntry>>(result, jsonOptions);
-                            if (newApiHistory == null)
-                            {
-                                Logger.Warn("Server returned a successful response, but the API history could not be deserialized. Using local cache.");
-                                return;
-                            }
-
-                            // Save file to api_history.json
-                            try
-                            {
-                                await File.WriteAllTextAsync(historyFile, result);
-                                // Update server Last-Modified in api_history.lastmodified
-                                serverLastModified = fullResponse.Content.Headers.LastModified?.UtcDateTime;
-                                if (serverLastModified.HasValue)
-                                {
-                                    await File.WriteAllTextAsync(historyLastModifiedFile, serverLastModified.Value.ToString("O", CultureInfo.InvariantCulture));
-                                }
-                                // The program's own write, so it is not taken for a manual edit
-                                DateTime localModTime = new FileInfo(historyFile).LastWriteTimeUtc;
-                                await File.WriteAllTextAsync(historyLocalModifiedFile, localModTime.ToString("O", CultureInfo.InvariantCulture));
-                                return;
-                            }
-                            catch (Exception saveEx)
-                            {
-                                Logger.Warn($"Failed to cache API history or update metadata: {saveEx.Message}");
-                                return;
-                            }
+                            // The program's own write, so it is not taken for a manual edit
+                            DateTime localModTime = new FileInfo(historyFile).LastWriteTimeUtc;
+                            await File.WriteAllTextAsync(historyLocalModifiedFile, localModTime.ToString("O", CultureInfo.InvariantCulture));
+                            return;
+                        }
+                        catch (Exception saveEx)
+                        {
+                            Logger.Warn($"Failed to cache API history or update metadata: {saveEx.Message}");
+                            return;
                         }
                     }
                 }
                 catch (Exception ex)
                 {
-                    Logger.Error($"Failed to fetch API history from server: {ex.Message}. Attempt {retryCount + 1}/{3}.");
+                    Logger.Error($"Failed to fetch API history from server: {ex.Message}. Attempt {retryCount + 1}/{maxRetries}.");
                     retryCount++;
-                    if (retryCount >= 3)
+                    if (retryCount >= maxRetries)
                     {
-                        Logger.Error($"Failed to fetch API history after {3} retries. Using local cache.");
+                        Logger.Error($"Failed to fetch API history after {maxRetries} retries. Using local cache.");
                         return;
                     }
                     await Task.Delay(1000);
                 }
             }
-            Logger.Error($"Failed to fetch API history after {3} retries. Using local cache.");
+            Logger.Error($"Failed to fetch API history after {maxRetries} retries. Using local cache.");
         }
 
         public virtual List<ApiHistoryEntry> LoadApiHistory()
