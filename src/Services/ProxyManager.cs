@@ -93,37 +93,37 @@ namespace TTSElevenlabs.Services
                 }
 
                 // Format: ip:port or hostname:port or hostname:port:username:password
-                var parts2 = proxyString.Split(':');
+                var segments = proxyString.Split(':');
                 // Two parts is the only credential-free form. Username and password come back
                 // null, which CreateProxy treats as no credentials.
-                if (parts2.Length == 2)
+                if (segments.Length == 2)
                 {
-                    if (!int.TryParse(parts2[1], out int port))
+                    if (!int.TryParse(segments[1], out int port))
                     {
                         Logger.Warn("Invalid port number.");
                         throw new ProxyException("Invalid port number.");
                     }
 
-                    var hostname = parts2[0];
+                    var hostname = segments[0];
                     return (null, null, hostname, port);
                 }
 
                 // Format: hostname:port:username:password
-                if (parts2.Length >= 4) // Allow for cases with more than 4 parts if the username contains colons
+                if (segments.Length >= 4) // Allow for cases with more than 4 parts if the username contains colons
                 {
                     // Three parts, as in "host:port:user", fall through to the unrecognized-format
                     // error. Example: "proxy.local:3128:ab:cd:pw" gives host "proxy.local", port
                     // 3128, username "ab:cd" (parts 2 through length-2) and password "pw".
-                    if (!int.TryParse(parts2[1], out int port))
+                    if (!int.TryParse(segments[1], out int port))
                     {
                         Logger.Warn("Invalid port number.");
                         throw new ProxyException("Invalid port number.");
                     }
 
-                    var hostname = parts2[0];
+                    var hostname = segments[0];
                     // All parts between the port and the last one, joined back by ':', form the username
-                    var username = string.Join(":", parts2.Skip(2).Take(parts2.Length - 3));
-                    var password = parts2[parts2.Length - 1]; // Last part is the password
+                    var username = string.Join(":", segments.Skip(2).Take(segments.Length - 3));
+                    var password = segments[segments.Length - 1]; // Last part is the password
 
                     return (username, password, hostname, port);
                 }
@@ -238,8 +238,7 @@ namespace TTSElevenlabs.Services
 
                 // The client's boolean result is passed through as is; only exceptions are turned
                 // into ProxyException.
-                var result = await _client.TestProxyAsync(apiKey, proxy);
-                return result;
+                return await _client.TestProxyAsync(apiKey, proxy);
             }
             catch (Exception ex)
             {
