@@ -179,7 +179,6 @@ namespace TTSElevenlabs.Services
             var outputFiles = new List<string>();
             bool allSegmentsSuccessful = true;
             string remainingText = string.Empty;
-            int? remaining = null;
             // Totals the plain characters actually sent per key across the run. The totals are
             // applied in one pass after the loop, even when the loop stopped on an error, so
             // chunks already spoken are still charged.
@@ -213,7 +212,7 @@ namespace TTSElevenlabs.Services
                         break;
                     }
 
-                    var (chunk, remaining2) = SsmlHelper.SplitText(textToProcess, maxChunkLength);
+                    var (chunk, textAfterChunk) = SsmlHelper.SplitText(textToProcess, maxChunkLength);
                     if (string.IsNullOrEmpty(chunk))
                     {
                         Logger.Warn("No valid chunk created, stopping.");
@@ -223,7 +222,7 @@ namespace TTSElevenlabs.Services
                     }
 
                     int actualChunkLength = SsmlHelper.ExtractPlainText(chunk).Length;
-                    hasMoreSegments = !string.IsNullOrEmpty(remaining2);
+                    hasMoreSegments = !string.IsNullOrEmpty(textAfterChunk);
 
                     try
                     {
@@ -272,14 +271,13 @@ namespace TTSElevenlabs.Services
                         // the service, so the next key selection sees the real balance rather than
                         // an estimate.
                         await _apiKeyManager.SetRemainingChars(apiKey, newRemainingChars);
-                        remaining = newRemainingChars;
 
                         idx++;
                         // The loop moves on to the rest only after the file and quota refresh
                         // succeed. A failure therefore leaves textToProcess at the chunk that
                         // failed, and that chunk becomes remainingText.
-                        textToProcess = remaining2;
-                        remainingText = SsmlHelper.ExtractPlainText(remaining2);
+                        textToProcess = textAfterChunk;
+                        remainingText = SsmlHelper.ExtractPlainText(textAfterChunk);
                     }
                     catch (Exception ex)
                     {
