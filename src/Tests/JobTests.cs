@@ -392,7 +392,7 @@ namespace TTSElevenlabs.Tests
             {
                 OnUiThread(services =>
                 {
-                    Click(OpenMain(services), "btnOpenLog");
+                    Click(OpenMain(services), "btnOutputFolder");
                     WaitFor(() => File.Exists(opened) && File.ReadAllText(opened).Trim() == OutputDir);
                 });
             }

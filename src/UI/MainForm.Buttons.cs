@@ -204,10 +204,10 @@ namespace TTSElevenlabs.UI
         }
 
         /// <summary>
-        /// Despite the handler's name, this opens the audio output folder
-        /// Documents\TTSElevenlabs\Output, creating it first so the shell has a real path to open.
+        /// Opens the audio output folder Documents\TTSElevenlabs\Output, creating it first so the
+        /// shell has a real path to open.
         /// </summary>
-        private void BtnOpenLog_Click(object sender, EventArgs e)
+        private void BtnOutputFolder_Click(object sender, EventArgs e)
         {
             try
             {
@@ -246,7 +246,7 @@ namespace TTSElevenlabs.UI
         {
             logTextBox.Clear();
             Logger.ClearLogFile();
-            Logger.Info($"Log cleared.");
+            Logger.Info("Log cleared.");
             UpdateLogSizeLabel();
         }
 

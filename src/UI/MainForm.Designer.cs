@@ -33,7 +33,7 @@ namespace TTSElevenlabs.UI
             this.tableLayoutLog = new TableLayoutPanel();
             this.logTextBox = new TextBox();
             this.panelLogButtons = new Panel();
-            this.btnOpenLog = new Button();
+            this.btnOutputFolder = new Button();
             this.btnCleanLog = new Button();
             this.labelLogSize = new Label();
             this.groupBoxAddVoice = new GroupBox();
@@ -354,7 +354,7 @@ namespace TTSElevenlabs.UI
             // 
             // panelLogButtons
             // 
-            this.panelLogButtons.Controls.Add(this.btnOpenLog);
+            this.panelLogButtons.Controls.Add(this.btnOutputFolder);
             this.panelLogButtons.Controls.Add(this.btnCleanLog);
             this.panelLogButtons.Controls.Add(this.labelLogSize);
             this.panelLogButtons.Dock = DockStyle.Fill;
@@ -363,20 +363,20 @@ namespace TTSElevenlabs.UI
             this.panelLogButtons.Size = new Size(189, 150);
             this.panelLogButtons.TabIndex = 1;
             // 
-            // btnOpenLog
+            // btnOutputFolder
             // 
-            this.btnOpenLog.BackColor = Color.SteelBlue;
-            this.btnOpenLog.FlatAppearance.BorderSize = 0;
-            this.btnOpenLog.FlatStyle = FlatStyle.System;
-            this.btnOpenLog.Font = new Font("Arial", 9F);
-            this.btnOpenLog.ForeColor = Color.White;
-            this.btnOpenLog.Location = new Point(15, 3);
-            this.btnOpenLog.Name = "btnOpenLog";
-            this.btnOpenLog.Size = new Size(161, 43);
-            this.btnOpenLog.TabIndex = 0;
-            this.btnOpenLog.Text = "Output Folder";
-            this.btnOpenLog.UseVisualStyleBackColor = false;
-            this.btnOpenLog.Click += new EventHandler(this.BtnOpenLog_Click);
+            this.btnOutputFolder.BackColor = Color.SteelBlue;
+            this.btnOutputFolder.FlatAppearance.BorderSize = 0;
+            this.btnOutputFolder.FlatStyle = FlatStyle.System;
+            this.btnOutputFolder.Font = new Font("Arial", 9F);
+            this.btnOutputFolder.ForeColor = Color.White;
+            this.btnOutputFolder.Location = new Point(15, 3);
+            this.btnOutputFolder.Name = "btnOutputFolder";
+            this.btnOutputFolder.Size = new Size(161, 43);
+            this.btnOutputFolder.TabIndex = 0;
+            this.btnOutputFolder.Text = "Output Folder";
+            this.btnOutputFolder.UseVisualStyleBackColor = false;
+            this.btnOutputFolder.Click += new EventHandler(this.BtnOutputFolder_Click);
             // 
             // btnCleanLog
             // 

@@ -115,7 +115,7 @@ namespace TTSElevenlabs.UI
         private TableLayoutPanel tableLayoutLog;
         private TextBox logTextBox;
         private Panel panelLogButtons;
-        private Button btnOpenLog;
+        private Button btnOutputFolder;
         private Button btnCleanLog;
         private Label labelLogSize;
         private Button btnStart;
@@ -211,7 +211,7 @@ namespace TTSElevenlabs.UI
 
                 // Placeholder title with N/A in both slots. InitializeLoginDetails replaces it
                 // once login details are known.
-                Text = $"TXT ➝ Multi SSML + MP3 Generator | {"N/A"} | HSD: {"N/A"}";
+                Text = "TXT ➝ Multi SSML + MP3 Generator | N/A | HSD: N/A";
                 apiCache = new List<(string, int, long, string)>();
                 displayList = new List<ApiHistoryDisplay>();
                 voiceList = new List<Voice>();
@@ -286,7 +286,7 @@ namespace TTSElevenlabs.UI
                 throw;
             }
             // Reached only if both try blocks succeed, because each of them rethrows.
-            buttonsToToggle = new[] { btnPlay, btnSaveVoiceSettings, btnCleanLog, btnClearText, btnExportApi, btnOpenLog, btnSelectFile, btnServerProxyPort1, btnServerProxyPort2, btnSetDefault, btnTestProxy, btnSelectVoice };
+            buttonsToToggle = new[] { btnPlay, btnSaveVoiceSettings, btnCleanLog, btnClearText, btnExportApi, btnOutputFolder, btnSelectFile, btnServerProxyPort1, btnServerProxyPort2, btnSetDefault, btnTestProxy, btnSelectVoice };
         }
 
         /// <summary>
