@@ -334,10 +334,6 @@ public class ProxyManagerTests
         string apiKey = "sk_123";
         string proxyMode = "UserProxy";
         string proxyString = "example.com:8080:user:pass";
-        var webProxy = new WebProxy("example.com", 8080)
-        {
-            Credentials = new NetworkCredential("user", "pass")
-        };
 
         // It.IsAny matches whatever proxy the manager builds, so this test checks that some proxy
         // is passed, not its address or credentials.
@@ -359,19 +355,15 @@ public class ProxyManagerTests
         string proxyMode = "ServerProxy";
         string proxy1 = "example.com:8080:user:pass";
         string proxy2 = "example.com:8081:user2:pass2";
-        // With preference Port1 and fallback enabled, the once-only verify below means the manager
-        // must not also try proxy2 after proxy1 succeeds.
-        string serverProxyPreference = "Port1";
-        bool serverHasFallback = true;
-        var webProxy = new WebProxy("example.com", 8080)
-        {
-            Credentials = new NetworkCredential("user", "pass")
-        };
+        // With Port1 selected and server proxies allowed, the once-only verify below means the
+        // manager must not also try proxy2 after proxy1 succeeds.
+        string selectedServerProxy = "Port1";
+        bool allowServerProxy = true;
 
         _clientMock.Setup(c => c.TestProxyAsync(apiKey, It.IsAny<IWebProxy>())).ReturnsAsync(true);
 
         // Act
-        bool result = await _proxyManager.TestProxyAsync(apiKey, proxyMode, null, proxy1, proxy2, serverProxyPreference, serverHasFallback);
+        bool result = await _proxyManager.TestProxyAsync(apiKey, proxyMode, null, proxy1, proxy2, selectedServerProxy, allowServerProxy);
 
         // Assert
         Assert.True(result);
